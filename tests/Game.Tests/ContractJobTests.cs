@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using Landenia;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Client contracts: offer cards, accepting, delivering from storage.</summary>
+    [Collection("Engine")]
+    public class ContractJobTests
+    {
+        [Fact]
+        public void Player_AcceptsAnOffer_GrowsItsMonster_AndDelivers()
+        {
+            string screen = Play.Start();
+            Assert.Contains("\"ПРЕДЛОЖЕНИЯ\"\n  \"Рыночный торговец\"", screen);
+
+            // The market client asks for a zombie or a skeleton (20 or 30 seconds to grow, both in stock).
+            Play.Do("press AcceptButton");
+            var manager = Object.FindFirstObjectByType<GameManager>();
+            Contract contract = Assert.Single(manager.ContractSystem.ActiveContracts);
+            Assert.DoesNotContain(contract, manager.ContractSystem.Offers);
+
+            while (manager.Storage.TryRemove(contract.Monster)) { }
+            int held = manager.Storage.Count;
+            screen = Play.Do("wait 0.1");
+            Assert.Contains($"\"КОНТРАКТЫ\"\n  \"Рыночный торговец\"\n  \"{contract.Monster.DisplayName}\"\n  \"+{contract.Reward:F0}\"", screen);
+            Assert.Contains("\"Сдать\" [button DeliverContractButton, disabled]", screen);
+
+            int option = contract.Monster.DisplayName == "Зомби" ? 0 : 1;
+            screen = Play.Do("mouse 1185 560", "click left", $"choose MonsterDropdown {option}", "press GrowButton",
+                $"wait {contract.Monster.GrowthDuration + 0.5}");
+            Assert.Contains("\"Сдать\" [button DeliverContractButton]", screen);
+
+            screen = Play.Do("press DeliverContractButton", "wait 0.1");
+            Assert.Equal(ContractState.Delivered, contract.State);
+            Assert.Contains($"\"ДЕНЬГИ\"\n  \"{500 + contract.Reward:F0}\"", screen);
+            Assert.Contains($"\"СКЛАД\"\n  \"{held}/10\"", screen);
+            Assert.DoesNotContain("DeliverContractButton", screen);
+        }
+    }
+
+    [Collection("Engine")]
+    public class ContractAcceptTests
+    {
+        [Fact]
+        public void Accept_RefusedForAContractNotOnOffer()
+        {
+            MonsterData slime = Kit.Monster("Слизень", 10, 20);
+            var economy = new Economy(100);
+            var system = new ContractSystem(new List<Client> { new Client(Kit.ClientData(1, 2, slime)) }, economy,
+                new Storage(new FixedCapacity(5)));
+            system.Tick(0.5f);
+            Contract accepted = system.Offers[0];
+            system.TryAccept(accepted);
+            system.Tick(1);
+
+            Assert.False(system.TryAccept(accepted));
+            Assert.Equal(ContractState.Active, accepted.State);
+            Assert.Equal(29, accepted.RemainingTime, 3);
+            Assert.Single(system.ActiveContracts);
+
+            Contract expired = system.Offers[0];
+            system.Tick((float)expired.RemainingTime);
+            Assert.False(system.TryAccept(expired));
+            Assert.Equal(ContractState.Expired, expired.State);
+
+            var stranger = new Contract(accepted.Client, slime, 60, 20, 20);
+            Assert.False(system.TryAccept(stranger));
+            Assert.Equal(ContractState.Offered, stranger.State);
+            Assert.Single(system.ActiveContracts);
+            Assert.Equal(100, economy.Money);
+        }
+    }
+}

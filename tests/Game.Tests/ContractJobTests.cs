@@ -13,12 +13,14 @@ namespace Game.Tests
         public void Player_AcceptsAnOffer_GrowsItsMonster_AndDelivers()
         {
             string screen = Play.Start();
-            Assert.Contains("\"ПРЕДЛОЖЕНИЯ\"\n  \"Рыночный торговец\"", screen);
+            var manager = Object.FindFirstObjectByType<GameManager>();
+            Contract contract = manager.ContractSystem.Offers[0];
+            Assert.Contains($"\"ПРЕДЛОЖЕНИЯ\"\n  \"Рыночный торговец\"\n  \"{contract.Monster.DisplayName}\"\n  " +
+                $"\"+{contract.Reward:F0}\"\n  \"-{contract.Penalty:F0}\"\n  \"{contract.RemainingTime:F0} сек\"", screen);
 
             // The market client asks for a zombie or a skeleton (20 or 30 seconds to grow, both in stock).
             Play.Do("press AcceptButton");
-            var manager = Object.FindFirstObjectByType<GameManager>();
-            Contract contract = Assert.Single(manager.ContractSystem.ActiveContracts);
+            Assert.Same(contract, Assert.Single(manager.ContractSystem.ActiveContracts));
             Assert.DoesNotContain(contract, manager.ContractSystem.Offers);
 
             while (manager.Storage.TryRemove(contract.Monster)) { }

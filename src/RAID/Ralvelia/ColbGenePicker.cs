@@ -148,11 +148,9 @@ namespace RAID.Ralvelia
                 return;
             }
 
-            ApplyGeneLabels();
-            // Turns all buttons back on. ApplyGeneLabels runs first and sets the disabled state,
-            // so this call overrides it and disabled genes become clickable again until the next
-            // label refresh.
+            // Turns all buttons back on; ApplyGeneLabels runs after it and sets the disabled state.
             SetInteractable(true);
+            ApplyGeneLabels();
             _panel.gameObject.SetActive(true);
             _visible = true;
 

@@ -2,13 +2,14 @@ namespace Landenia
 {
     /// <summary>
     /// A client at runtime: its data and the time left until it makes its next offer. The first
-    /// offer comes at once.
+    /// offer comes after one cooldown.
     /// </summary>
     public class Client
     {
         public Client(ClientData data)
         {
             Data = data;
+            TimeToNextOffer = data.OfferCooldownSeconds;
         }
 
         public ClientData Data { get; }

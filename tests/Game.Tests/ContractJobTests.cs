@@ -12,7 +12,9 @@ namespace Game.Tests
         [Fact]
         public void Player_AcceptsAnOffer_GrowsItsMonster_AndDelivers()
         {
-            string screen = Play.Start();
+            Play.Start();
+            // The market client's first offer comes after its 8-second cooldown.
+            string screen = Play.Do("wait 8.1");
             var manager = Object.FindFirstObjectByType<GameManager>();
             Contract contract = manager.ContractSystem.Offers[0];
             Assert.Contains($"\"ПРЕДЛОЖЕНИЯ\"\n  \"Рыночный торговец\"\n  \"{contract.Monster.DisplayName}\"\n  " +
@@ -52,7 +54,7 @@ namespace Game.Tests
             var economy = new Economy(100);
             var system = new ContractSystem(new List<Client> { new Client(Kit.ClientData(1, 2, slime)) }, economy,
                 new Storage(new FixedCapacity(5)));
-            system.Tick(0.5f);
+            system.Tick(1);
             Contract accepted = system.Offers[0];
             system.TryAccept(accepted);
             system.Tick(1);

@@ -198,6 +198,8 @@ namespace Game.Tests
         {
             var clients = new List<Client> { new Client(Kit.ClientData(100, 1, _slime)) };
             var system = new ContractSystem(clients, _economy, _storage);
+            system.Tick(99.5f);
+            Assert.Empty(system.Offers);
             system.Tick(0.5f);
             offer = Assert.Single(system.Offers);
             return system;

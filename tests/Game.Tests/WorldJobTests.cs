@@ -103,6 +103,8 @@ namespace Game.Tests
         {
             EngineHost.Reset();
             EngineHost.DeclareShader("Universal Render Pipeline/Lit", "_EmissionColor");
+            EngineHost.DeclareShader("Skybox/Procedural", "_Exposure");
+            RenderSettings.skybox = new Material(Shader.Find("Skybox/Procedural"));
             Light s = null, l = null;
             Volume v = null;
             DayNightModule module = null;
@@ -141,6 +143,7 @@ namespace Game.Tests
             Assert.Equal(35f, sun.transform.eulerAngles.x, 2);
             Assert.Equal(0.60f, RenderSettings.ambientLight.r, 3);
             Assert.Equal(0.00575f, RenderSettings.fogDensity, 5);
+            Assert.Equal(1.15f, RenderSettings.skybox.GetFloat("_Exposure"), 3);
             Assert.Equal(0.27f, volume.profile.components.OfType<Bloom>().Single().intensity.value, 3);
 
             for (int i = 0; i < 400; i++)

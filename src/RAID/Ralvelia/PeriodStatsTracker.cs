@@ -71,10 +71,10 @@ namespace RAID.Ralvelia
     }
 
     /// <summary>
-    /// Runs early so Instance is set before most other scripts' Awake might call Resolve.
+    /// Starts after GameManager, whose Start makes the Economy and Prestige this binds to.
     /// </summary>
     [DisallowMultipleComponent]
-    [DefaultExecutionOrder(-80)]
+    [DefaultExecutionOrder(80)]
     public sealed class PeriodStatsTracker : MonoBehaviour
     {
         public static PeriodStatsTracker Instance { get; private set; }

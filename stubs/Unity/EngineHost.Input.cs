@@ -31,6 +31,8 @@ namespace UnityEngine
 
         static partial void OnFrameEnd()
         {
+            // The canvases are laid out again before the frame is shown, so what opened this frame stands in place.
+            LayOut();
             Mouse m = Mouse.current;
             m.delta.value = Vector2.zero;
             m.scroll.value = Vector2.zero;

@@ -24,7 +24,13 @@ namespace Game.Tests
             return string.Format(CultureInfo.InvariantCulture, "mouse {0:0} {1:0}", x, y);
         }
 
-        private static string At(int x, int y) => PointAt(Grid("MainRoom").GetCellCenterWorld(new Vector2Int(x, y)));
+        private static Vector3 Cell(int x, int y, string room = "MainRoom") => Grid(room).GetCellCenterWorld(new Vector2Int(x, y));
+
+        /// <summary>Points at a world point, clicks there (left or right) and returns the screen.</summary>
+        internal static string ClickAt(Vector3 world, string button = "left") =>
+            Play.Do(PointAt(world), "wait 0.1", "click " + button, "wait 0.1");
+
+        internal static void Buy(int card) => Play.Do("press BuildOpenButton", "wait 0.1", "press BuyButton " + card);
 
         private static PlacedItem[] Placed() => Grid("MainRoom").PlacedItems.ToArray();
 
@@ -32,28 +38,31 @@ namespace Game.Tests
         public void Player_BuysPlacesMovesAndSellsAShelf()
         {
             Play.Start();
-            string screen = Play.Do("press BuildOpenButton", "wait 0.1", "press BuyButton 1", At(2, 3), "wait 0.1", "click left",
-                "wait 0.1", "click left", "wait 0.1", "key escape", "wait 0.1");
+            Buy(1);
+            ClickAt(Cell(2, 3));
+            string screen = Play.Do("click left", "wait 0.1", "key escape", "wait 0.1");
 
             // One shelf placed and paid once; the second click on its own cells placed nothing, the ghost is hidden.
             PlacedItem shelf = Assert.Single(Placed());
             Assert.Contains("\"ДЕНЬГИ\"\n  \"420\"", screen);
             Assert.Contains("\"СКЛАД\"\n  \"6/15\"", screen);
             Assert.Single(screen.Split('\n'), l => l.Contains("Стеллаж(Clone)"));
-            Assert.Equal(Grid("MainRoom").GetCellCenterWorld(new Vector2Int(2, 3)), shelf.transform.position);
+            Assert.Equal(Cell(2, 3), shelf.transform.position);
 
             // Right-click → Move → a click one cell on (over its own old cell) moves it at no charge.
-            screen = Play.Do(At(2, 3), "wait 0.1", "click right", "wait 0.1", "press MoveButton", At(3, 3), "wait 0.1",
-                "click left", "wait 0.1");
+            ClickAt(Cell(2, 3), "right");
+            Play.Do("press MoveButton");
+            screen = ClickAt(Cell(3, 3));
             Assert.Equal(new Vector2Int(3, 3), shelf.StartCell);
             Assert.True(Grid("MainRoom").IsCellAvailableFor(new Vector2Int(2, 3)));
             Assert.Contains("\"ДЕНЬГИ\"\n  \"420\"", screen);
 
             // Sell → Cancel keeps it; Sell → Confirm refunds half, frees its cells and its capacity.
-            Play.Do(At(3, 3), "wait 0.1", "click right", "wait 0.1", "press SellButton", "press CancelSaleButton", "wait 0.1");
+            ClickAt(Cell(3, 3), "right");
+            Play.Do("press SellButton", "press CancelSaleButton", "wait 0.1");
             Assert.Single(Placed());
-            screen = Play.Do(At(3, 3), "wait 0.1", "click right", "wait 0.1", "press SellButton", "press ConfirmSaleButton",
-                "wait 0.1");
+            ClickAt(Cell(3, 3), "right");
+            screen = Play.Do("press SellButton", "press ConfirmSaleButton", "wait 0.1");
             Assert.Empty(Placed());
             Assert.True(shelf == null);
             Assert.Contains("\"ДЕНЬГИ\"\n  \"460\"", screen);
@@ -64,19 +73,18 @@ namespace Game.Tests
         public void QuarterTurns_TurnTheFootprintAndTheAnchorUnderThePointer()
         {
             Play.Start();
-            Play.Do("press BuildOpenButton", "wait 0.1", "press BuyButton 1");
-            var hovered = new[] { new Vector2Int(1, 1), new Vector2Int(5, 1), new Vector2Int(1, 5), new Vector2Int(5, 5) };
-            for (int turns = 0; turns < 4; turns++)
-            {
-                if (turns > 0)
-                    Play.Do("key r");
-                Play.Do(At(hovered[turns].x, hovered[turns].y), "wait 0.1", "click left", "wait 0.1");
-            }
+            Buy(1);
+            ClickAt(Cell(1, 1));
+            Play.Do("key r");
+            ClickAt(Cell(5, 1));
+            Play.Do("key r");
+            ClickAt(Cell(1, 5));
+            Play.Do("key r");
+            ClickAt(Cell(5, 5));
 
             // A 2x1 shelf anchored at (0,0): 90° gives 1x2 with the anchor at (0,1), 180° (1,0), 270° (0,0).
             PlacedItem[] items = Placed().OrderBy(i => (int)i.Rotation).ToArray();
-            Assert.Equal(new[] { PlacementRotation.Degrees0, PlacementRotation.Degrees90, PlacementRotation.Degrees180,
-                PlacementRotation.Degrees270 }, items.Select(i => i.Rotation));
+            Assert.Equal(new[] { 0, 90, 180, 270 }, items.Select(i => (int)i.Rotation));
             Assert.Equal(new[] { new Vector2Int(2, 1), new Vector2Int(1, 2), new Vector2Int(2, 1), new Vector2Int(1, 2) },
                 items.Select(i => i.FootprintSize));
             Assert.Equal(new[] { new Vector2Int(1, 1), new Vector2Int(5, 0), new Vector2Int(0, 5), new Vector2Int(5, 5) },
@@ -87,19 +95,18 @@ namespace Game.Tests
         public void Placement_PaysNothingOnTakenCellsOutsideTheGridInAClosedRoomPastTheMaximumOrShortOfMoney()
         {
             Play.Start();
-            // Two cradles (the maximum) at 150 each; a third and one on taken cells, outside or in the closed room are refused.
-            string screen = Play.Do("press BuildOpenButton", "wait 0.1", "press BuyButton 3", At(0, 0), "wait 0.1", "click left",
-                "wait 0.1", At(1, 1), "wait 0.1", "click left", "wait 0.1", At(4, 4), "wait 0.1", "click left", "wait 0.1",
-                At(6, 6), "wait 0.1", "click left", "wait 0.1", At(9, 0), "wait 0.1", "click left", "wait 0.1",
-                PointAt(Grid("StoreRoom").GetCellCenterWorld(new Vector2Int(2, 2))), "wait 0.1", "click left", "wait 0.1",
-                "key escape");
+            // Two cradles (the maximum) at 150; on taken cells, outside the grid, in the closed room or a third: refused.
+            Buy(3);
+            foreach (Vector3 at in new[] { Cell(0, 0), Cell(1, 1), Cell(4, 4), Cell(6, 6), Cell(9, 0), Cell(2, 2, "StoreRoom") })
+                ClickAt(at);
+            Play.Do("key escape");
             Assert.Equal(2, Placed().Length);
-            Assert.Contains("\"ДЕНЬГИ\"\n  \"200\"", screen);
 
-            // Statues at 60: three are paid, the fourth finds 20 and is refused.
-            screen = Play.Do("press BuildOpenButton", "wait 0.1", "press BuyButton 2", At(0, 7), "wait 0.1", "click left",
-                "wait 0.1", At(1, 7), "wait 0.1", "click left", "wait 0.1", At(2, 7), "wait 0.1", "click left", "wait 0.1",
-                At(3, 7), "wait 0.1", "click left", "wait 0.1", "key escape");
+            // Statues at 60: three are paid from 200, the fourth finds 20 and is refused.
+            Buy(2);
+            foreach (int x in new[] { 0, 1, 2, 3 })
+                ClickAt(Cell(x, 7));
+            string screen = Play.Do("key escape");
             Assert.Equal(5, Placed().Length);
             Assert.Contains("\"ДЕНЬГИ\"\n  \"20\"", screen);
             Assert.Contains("\"ПОНТЫ\"\n  \"9\"", screen);

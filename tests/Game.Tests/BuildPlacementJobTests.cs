@@ -102,14 +102,21 @@ namespace Game.Tests
             Play.Do("key escape");
             Assert.Equal(2, Placed().Length);
 
-            // Statues at 60: three are paid from 200, the fourth finds 20 and is refused.
+            // A shelf and a statue leave 60: the catalog lets only the statue (price = money) be bought; a second one is refused.
+            Buy(1);
+            ClickAt(Cell(0, 7));
             Buy(2);
-            foreach (int x in new[] { 0, 1, 2, 3 })
-                ClickAt(Cell(x, 7));
-            string screen = Play.Do("key escape");
+            ClickAt(Cell(2, 7));
+            string screen = Play.Do("key escape", "press BuildOpenButton", "wait 0.1");
+            Assert.Contains("\"2x1\"\n  \"Купить\" [button BuyButton, disabled]", screen);
+            Assert.Contains("\"Статуя\"\n  \"60\"\n  \"1x1\"\n  \"Купить\" [button BuyButton]\n", screen);
+            Play.Do("press BuyButton 2");
+            ClickAt(Cell(3, 7));
+            ClickAt(Cell(4, 7));
+            screen = Play.Do("key escape");
             Assert.Equal(5, Placed().Length);
-            Assert.Contains("\"ДЕНЬГИ\"\n  \"20\"", screen);
-            Assert.Contains("\"ПОНТЫ\"\n  \"9\"", screen);
+            Assert.Contains("\"ДЕНЬГИ\"\n  \"0\"", screen);
+            Assert.Contains("\"ПОНТЫ\"\n  \"6\"", screen);
         }
 
         /// <summary>A bare open room with one grid of 4x2 cells: a shelf (capacity 3, at most one) and a statue.</summary>

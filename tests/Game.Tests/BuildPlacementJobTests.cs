@@ -117,10 +117,13 @@ namespace Game.Tests
             Assert.Equal(5, Placed().Length);
             Assert.Contains("\"ДЕНЬГИ\"\n  \"0\"", screen);
             Assert.Contains("\"ПОНТЫ\"\n  \"6\"", screen);
+            // Only the shelf adds to storage capacity; cradles and statues add nothing.
+            Assert.Contains("\"СКЛАД\"\n  \"6/15\"", screen);
         }
 
         /// <summary>A bare open room with one grid of 4x2 cells: a shelf (capacity 3, at most one) and a statue.</summary>
-        private static (RoomGrid grid, PlaceableData shelf, PlaceableData statue) Room(string name = "Room", PlaceableData shelf = null)
+        private static (RoomGrid grid, PlaceableData shelf, PlaceableData statue) Room(string name = "Room", PlaceableData shelf = null,
+            bool canPlaceItems = true)
         {
             shelf ??= Kit.Set(Kit.Placeable("Полка", storageCapacity: 3), "_price", 80d);
             PlaceableData statue = Kit.Set(Kit.Placeable("Статуя"), "_price", 60d);
@@ -128,7 +131,7 @@ namespace Game.Tests
                 { Kit.Set(ScriptableObject.CreateInstance<PrestigeEffectData>(), "_points", 3) });
             var view = new GameObject(name).AddComponent<RoomView>();
             typeof(RoomView).GetProperty(nameof(RoomView.Room)).SetValue(view,
-                new Room(Kit.RoomData(0, true, Kit.Rule(shelf, maximum: 1), Kit.Rule(statue)), RoomAccessState.Open));
+                new Room(Kit.RoomData(0, canPlaceItems, Kit.Rule(shelf, maximum: 1), Kit.Rule(statue)), RoomAccessState.Open));
             RoomGrid grid = new GameObject(name + "Surface").AddComponent<RoomGrid>();
             Kit.Set(grid, "_roomView", view);
             Kit.Set(grid, "_gridSize", new Vector2Int(4, 2));
@@ -142,6 +145,32 @@ namespace Game.Tests
             item.Initialize(data, grid, start, size, PlacementRotation.Degrees0);
             Assert.True(grid.TryOccupyCells(start, size, item));
             return go.GetComponent<T>();
+        }
+
+        [Fact]
+        public void Grid_MapsCellsAroundItsCentre_AndRefusesCellsTakenOrOutside()
+        {
+            EngineHost.Reset();
+            var (grid, _, statue) = Room();
+            grid.transform.position = new Vector3(10, 0, 0);
+            Assert.Equal(new Vector3(8.5f, 0, -0.5f), grid.GetCellCenterWorld(Vector2Int.zero));
+            Assert.False(grid.TryGetCell(new Vector3(12.1f, 0, 0), out _));
+
+            Put<PlacedItem>(grid, statue, Vector2Int.zero, new Vector2Int(2, 2));
+            var other = new GameObject("Other").AddComponent<PlacedItem>();
+            Assert.False(grid.TryOccupyCells(new Vector2Int(1, 0), new Vector2Int(2, 1), other));
+            Assert.False(grid.TryOccupyCells(new Vector2Int(3, 1), new Vector2Int(2, 1), other));
+            Assert.True(grid.TryOccupyCells(new Vector2Int(2, 0), new Vector2Int(2, 1), other));
+        }
+
+        [Fact]
+        public void AcceptItem_NeedsARuleForTheItemAndARoomTypeThatPlacesItems()
+        {
+            EngineHost.Reset();
+            var (grid, shelf, _) = Room();
+            Assert.True(grid.CanAcceptItem(shelf, null));
+            Assert.False(grid.CanAcceptItem(Kit.Placeable("Без правила"), null));
+            Assert.False(Room("Hall", shelf, canPlaceItems: false).grid.CanAcceptItem(shelf, null));
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Landenia;
 using UnityEngine;
 using Xunit;
@@ -41,39 +40,6 @@ namespace Game.Tests
             Assert.Contains($"\"ДЕНЬГИ\"\n  \"{500 + contract.Reward:F0}\"", screen);
             Assert.Contains($"\"СКЛАД\"\n  \"{held}/10\"", screen);
             Assert.DoesNotContain("DeliverContractButton", screen);
-        }
-    }
-
-    [Collection("Engine")]
-    public class ContractAcceptTests
-    {
-        [Fact]
-        public void Accept_RefusedForAContractNotOnOffer()
-        {
-            MonsterData slime = Kit.Monster("Слизень", 10, 20);
-            var economy = new Economy(100);
-            var system = new ContractSystem(new List<Client> { new Client(Kit.ClientData(1, 2, slime)) }, economy,
-                new Storage(new FixedCapacity(5)));
-            system.Tick(1);
-            Contract accepted = system.Offers[0];
-            system.TryAccept(accepted);
-            system.Tick(1);
-
-            Assert.False(system.TryAccept(accepted));
-            Assert.Equal(ContractState.Active, accepted.State);
-            Assert.Equal(29, accepted.RemainingTime, 3);
-            Assert.Single(system.ActiveContracts);
-
-            Contract expired = system.Offers[0];
-            system.Tick((float)expired.RemainingTime);
-            Assert.False(system.TryAccept(expired));
-            Assert.Equal(ContractState.Expired, expired.State);
-
-            var stranger = new Contract(accepted.Client, slime, 60, 20, 20);
-            Assert.False(system.TryAccept(stranger));
-            Assert.Equal(ContractState.Offered, stranger.State);
-            Assert.Single(system.ActiveContracts);
-            Assert.Equal(100, economy.Money);
         }
     }
 }

@@ -1,6 +1,5 @@
 using Host;
 using UnityEngine;
-using Xunit;
 
 namespace Game.Tests
 {
@@ -21,22 +20,6 @@ namespace Game.Tests
             foreach (string command in commands)
                 Program.Run(command);
             return EngineHost.DescribeScreen();
-        }
-    }
-
-    [Collection("Engine")]
-    public class HostSceneTests
-    {
-        [Fact]
-        public void Scene_LoadsAndTheHudShowsTheStartingMoney()
-        {
-            string screen = Play.Start();
-
-            Assert.Contains("\"ДЕНЬГИ\"\n  \"500\"", screen);
-            Assert.Contains("\"ГОД\"\n  \"1818\"", screen);
-            Assert.False(EngineHost.QuitRequested);
-            Play.Do("press QuitButton");
-            Assert.True(EngineHost.QuitRequested);
         }
     }
 }

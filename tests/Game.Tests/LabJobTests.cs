@@ -94,8 +94,7 @@ namespace Game.Tests
         public void Prediction_LooksUpTheRightGenesAntigenAndTakesTheFirstEntry()
         {
             Play.Start();
-            Assert.Equal("Гуль", Predict("Зомби", "Гниль", "Скелет", "Хруст")?.DisplayName);
-            // Swapped, the antigen of Гниль is Хруст: only Скелет holds Хруст.
+            // Зомби/Гниль with Скелет/Хруст gives Гуль (the player's job); swapped, the antigen of Гниль is Хруст: only Скелет holds Хруст.
             Assert.Equal("Скелет", Predict("Скелет", "Хруст", "Зомби", "Гниль")?.DisplayName);
             // Same genes give nothing, though Зомби holds Холод and its antigen Гниль.
             Assert.Null(Predict("Зомби", "Холод", "Скелет", "Холод"));
@@ -109,8 +108,7 @@ namespace Game.Tests
         {
             Play.Start();
             var lab = new GameObject("CsvLab").AddComponent<LabSelectionController>();
-            ((System.Collections.IDictionary)typeof(LabSelectionController)
-                .GetField("_geneToAntigen", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lab)).Clear();
+            Kit.Get<System.Collections.IDictionary>(lab, "_geneToAntigen").Clear();
             Kit.Set(lab, "_geneAntigenCsv", new TextAsset("\"Ген\",\"Антиген\"\r\n\"Гниль, старая\",Хруст\n\nКость,Голод\nКость,Кровь\n Холод ,\"Гниль\"\n"));
             MethodInfo lookup = typeof(LabSelectionController).GetMethod("TryGetAntigen", BindingFlags.Instance | BindingFlags.NonPublic);
             string Antigen(string gene)

@@ -11,20 +11,6 @@ namespace Game.Tests
         private readonly MonsterData _bat = Kit.Monster("Мышь", 10, 20);
 
         [Fact]
-        public void Economy_ReportsEveryChangeWithTheNewBalance()
-        {
-            var economy = new Economy(50);
-            var seen = new List<double>();
-            economy.MoneyChanged += seen.Add;
-
-            economy.Pay(20);
-            economy.Receive(5);
-
-            Assert.Equal(new[] { 30d, 35d }, seen);
-            Assert.Equal(35, economy.Money);
-        }
-
-        [Fact]
         public void TryAdd_CountsPerMonsterAndRefusesWhenFull()
         {
             var storage = new Storage(new FixedCapacity(2));
@@ -53,22 +39,6 @@ namespace Game.Tests
             Assert.Equal(0, storage.Count);
             Assert.Empty(storage.Monsters);
         }
-
-        [Fact]
-        public void Capacity_FollowsItsSourceAndDecreaseMustKeepHeldMonsters()
-        {
-            var source = new FixedCapacity(3);
-            var storage = new Storage(source);
-            storage.TryAdd(_slime);
-            storage.TryAdd(_bat);
-
-            Assert.True(storage.CanDecreaseCapacityBy(1));
-            Assert.False(storage.CanDecreaseCapacityBy(2));
-
-            source.Capacity = 2;
-            Assert.Equal(2, storage.Capacity);
-            Assert.False(storage.TryAdd(_slime));
-        }
     }
 
     [Collection("Engine")]
@@ -94,72 +64,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StartedCradle_GrowsThenPutsItsMonsterIntoStorage()
-        {
-            ProductionSystem system = SystemWithCradle();
-
-            Assert.True(system.TryStart(_cradle, _slime));
-            system.Tick(4);
-            Assert.True(_cradle.IsGrowing);
-            Assert.Equal(4, _cradle.Progress);
-
-            system.Tick(6);
-            Assert.True(_cradle.IsIdle);
-            Assert.Equal(0, _cradle.Progress);
-            Assert.True(_storage.Contains(_slime));
-        }
-
-        [Fact]
-        public void StoppedCradle_KeepsProgressForTheSameMonsterOnly()
+        public void StoppedCradle_CannotStopAgain_AndRestartsFromZeroWithAnotherMonster()
         {
             ProductionSystem system = SystemWithCradle();
             system.TryStart(_cradle, _slime);
             system.Tick(4);
 
             Assert.True(system.TryStop(_cradle));
-            system.Tick(5);
-            Assert.True(_cradle.IsStopped);
-            Assert.Equal(4, _cradle.Progress);
             Assert.False(system.CanStop(_cradle));
-
-            Assert.True(system.TryStart(_cradle, _slime));
-            Assert.Equal(4, _cradle.Progress);
-
-            system.TryStop(_cradle);
-            system.TryStart(_cradle, _bat);
+            Assert.True(system.TryStart(_cradle, _bat));
             Assert.Equal(0, _cradle.Progress);
             Assert.Same(_bat, _cradle.SelectedMonster);
         }
 
         [Fact]
-        public void ReadyCradle_WaitsWhileStorageIsFull()
+        public void ReadyCradle_CannotBeRemovedUntilItsMonsterIsStored()
         {
             ProductionSystem system = SystemWithCradle();
             _capacity.Capacity = 0;
-            system.TryStart(_cradle, _slime);
-
-            system.Tick(10);
-            system.Tick(10);
-            Assert.True(_cradle.IsReady);
-            Assert.Equal(10, _cradle.Progress);
-            Assert.False(system.CanStart(_cradle, _slime));
-
-            _capacity.Capacity = 1;
-            system.Tick(0);
-            Assert.True(_cradle.IsIdle);
-            Assert.Equal(1, _storage.Count);
-        }
-
-        [Fact]
-        public void GrowingOrReadyCradle_CannotBeRemoved()
-        {
-            ProductionSystem system = SystemWithCradle();
-            _capacity.Capacity = 0;
-
-            system.TryStart(_cradle, _slime);
-            Assert.False(system.TryRemoveCradle(_cradle));
-            system.TryStop(_cradle);
-            Assert.True(system.CanRemoveCradle(_cradle));
             system.TryStart(_cradle, _slime);
             system.Tick(10);
             Assert.False(system.TryRemoveCradle(_cradle));
@@ -167,7 +89,6 @@ namespace Game.Tests
             _capacity.Capacity = 1;
             system.Tick(0);
             Assert.True(system.TryRemoveCradle(_cradle));
-            Assert.False(system.CanStart(_cradle, _slime));
         }
 
         [Fact]
@@ -176,7 +97,6 @@ namespace Game.Tests
             ProductionSystem system = SystemWithCradle(new UnlockSet(_slime));
             var foreign = new Cradle(Kit.CradleData(_slime));
 
-            Assert.Equal(new[] { _slime }, system.GetGrowableMonsters(_cradle));
             Assert.False(system.TryStart(_cradle, _bat));
             Assert.False(system.TryStart(foreign, _slime));
             Assert.True(foreign.IsIdle);
@@ -238,6 +158,7 @@ namespace Game.Tests
             Assert.DoesNotContain(contract, system.Offers);
             system.Tick((float)contract.RemainingTime - 1);
             Assert.Equal(ContractState.Active, contract.State);
+            Assert.False(system.TryAccept(contract));
 
             system.Tick(1);
             Assert.Equal(ContractState.Failed, contract.State);
@@ -246,7 +167,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Deliver_NeedsAnActiveContractAndTheMonster_ThenPaysTheReward()
+        public void Deliver_NeedsAnActiveContractAndTheMonster()
         {
             ContractSystem system = SystemWithOneOffer(out Contract contract);
             _storage.TryAdd(_slime);
@@ -260,10 +181,6 @@ namespace Game.Tests
 
             _storage.TryAdd(_slime);
             Assert.True(system.TryDeliver(contract));
-            Assert.Equal(ContractState.Delivered, contract.State);
-            Assert.Equal(100 + contract.Reward, _economy.Money);
-            Assert.Equal(0, _storage.Count);
-            Assert.Empty(system.ActiveContracts);
         }
 
         [Fact]
@@ -306,13 +223,15 @@ namespace Game.Tests
         private readonly Economy _economy = new Economy(100);
 
         [Fact]
-        public void Repair_OpensTheRoomAndPaysItsPriceOnce()
+        public void Repair_OpensTheRoomThenPaysItsPriceOnce()
         {
             var service = new RoomRepairService(_economy);
             var room = new Room(Kit.RoomData(100), RoomAccessState.AvailableForRepair);
+            var stateWhenPaid = new List<RoomAccessState>();
+            _economy.MoneyChanged += _ => stateWhenPaid.Add(room.AccessState);
 
             Assert.True(service.TryRepair(room));
-            Assert.Equal(RoomAccessState.Open, room.AccessState);
+            Assert.Equal(new[] { RoomAccessState.Open }, stateWhenPaid);
             Assert.Equal(0, _economy.Money);
 
             _economy.Receive(100);

@@ -18,12 +18,18 @@ namespace Game.Tests
     {
         public static T Set<T>(T target, string field, object value)
         {
+            Field(target, field).SetValue(target, value);
+            return target;
+        }
+
+        public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
+
+        private static FieldInfo Field(object target, string field)
+        {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
                 FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (info == null) continue;
-                info.SetValue(target, value);
-                return target;
+                if (info != null) return info;
             }
 
             throw new ArgumentException($"{target.GetType().Name} has no field {field}");

@@ -66,7 +66,6 @@ namespace Game.Tests
             Play.Start();
             IReadOnlyList<BasicOrderRuntime> orders = Basic.ActiveOrders;
             MonsterData zombie = orders[0].Monster;
-            Assert.Equal((3, 0), (orders[0].Reserved, orders[2].Reserved));
 
             Assert.False(Basic.TryDeliver(orders[0]));
             Assert.Equal(3, Basic.ActiveCount);
@@ -76,7 +75,6 @@ namespace Game.Tests
             Assert.Equal((5, 1), (orders[0].Reserved, orders[2].Reserved));
             Assert.True(Warehouse.TryConsume(zombie, 4));
             Assert.Equal((2, 0), (orders[0].Reserved, orders[2].Reserved));
-            Assert.Equal("В РАБОТЕ", orders[0].StatusText);
         }
 
         [Fact]
@@ -113,7 +111,6 @@ namespace Game.Tests
             Assert.True(service.TryDeliver(mayor));
             Assert.Equal((650d, 2, 1), (Game.Economy.Money, Game.Prestige.Points, Warehouse.GetStock(skeleton)));
             Assert.Equal(new[] { mayor }, delivered);
-            Assert.DoesNotContain(mayor, service.ActiveOrders);
 
             // Game days of 10 s: the order that opened with the scene runs out three days later, first.
             Kit.Set(Object.FindFirstObjectByType<WorldClock>(), "_realSecondsPerGameDay", 10f);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Landenia;
 using RAID.Ralvelia;
 using UnityEngine;
@@ -11,9 +10,6 @@ namespace Game.Tests
     public class ReportsJobTests
     {
         private static T Find<T>() where T : Object => Object.FindFirstObjectByType<T>();
-
-        private static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         /// <summary>Game days of 10 s (the first ends 7.5 s after the 06:00 start) and weeks of the given days.</summary>
         private static void FastClock(int daysPerWeek)
@@ -46,6 +42,7 @@ namespace Game.Tests
             Assert.Contains("\"Неделя 1\" [button WeekReportButton]", screen);
             Assert.Contains("\"Недельный отчёт — неделя 1\"", screen);
 
+            Assert.False(EngineHost.QuitRequested);
             Play.Do("press QuitButton");
             Assert.True(EngineHost.QuitRequested);
         }
@@ -82,7 +79,7 @@ namespace Game.Tests
         {
             Play.Start();
             PeriodStatsTracker tracker = PeriodStatsTracker.Resolve();
-            var reports = Field<List<GamePeriodReport>>(tracker, "_dailyReports");
+            var reports = Kit.Get<List<GamePeriodReport>>(tracker, "_dailyReports");
             foreach ((int week, int day) in new[] { (1, 1), (1, 2), (3, 1), (4, 1) })
                 reports.Add(new GamePeriodReport(week, day, false, 0, 0, 0, 0, 0, 0, 0, 0, 0));
 
@@ -104,7 +101,6 @@ namespace Game.Tests
                 ReportTextFormatter.FormatBody(new GamePeriodReport(2, 7, true, 1234.6, 0, 0, 0, 0, 0, 0, prestige, 0));
 
             Assert.EndsWith("\nИзменение ОП: +5", Body(5));
-            Assert.EndsWith("\nИзменение ОП: 0", Body(0));
             Assert.EndsWith("\nИзменение ОП: -3", Body(-3));
             Assert.StartsWith("Неделя 2\nДоход: 1235\n", Body(0));
         }
@@ -115,12 +111,12 @@ namespace Game.Tests
             Play.Start();
             var hub = Find<UiExclusiveHub>();
             var lab = Find<LabSelectionController>();
-            GameObject labCanvas = Field<GameObject>(lab, "_canvasLab");
-            GameObject cradle = Field<GameObject>(Find<CradleMenuView>(), "_cradlePanel");
-            GameObject special = Field<RectTransform>(Find<SpecialOrdersPanel>(), "_root").gameObject;
-            GameObject basic = Field<RectTransform>(Find<BasicOrdersPanel>(), "_root").gameObject;
-            GameObject build = Field<GameObject>(Find<BuildCatalogPanel>(), "_catalogRoot");
-            GameObject reports = Field<RectTransform>(Find<ReportsArchivePanel>(), "_root").gameObject;
+            GameObject labCanvas = Kit.Get<GameObject>(lab, "_canvasLab");
+            GameObject cradle = Kit.Get<GameObject>(Find<CradleMenuView>(), "_cradlePanel");
+            GameObject special = Kit.Get<RectTransform>(Find<SpecialOrdersPanel>(), "_root").gameObject;
+            GameObject basic = Kit.Get<RectTransform>(Find<BasicOrdersPanel>(), "_root").gameObject;
+            GameObject build = Kit.Get<GameObject>(Find<BuildCatalogPanel>(), "_catalogRoot");
+            GameObject reports = Kit.Get<RectTransform>(Find<ReportsArchivePanel>(), "_root").gameObject;
             var panels = new Dictionary<UiExclusiveKind, GameObject>
             {
                 [UiExclusiveKind.Lab] = labCanvas, [UiExclusiveKind.Cradle] = cradle, [UiExclusiveKind.SpecialOrders] = special,

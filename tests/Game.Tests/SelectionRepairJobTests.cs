@@ -91,18 +91,5 @@ namespace Game.Tests
             Assert.IsType<CradleView>(raised[0]);
             Assert.Null(raised[1]);
         }
-
-        [Fact]
-        public void Repair_ChargesOnlyOnceTheRoomIsOpen()
-        {
-            var economy = new Economy(300);
-            var room = new Room(Kit.RoomData(200), RoomAccessState.AvailableForRepair);
-            var stateWhenPaid = new List<RoomAccessState>();
-            economy.MoneyChanged += _ => stateWhenPaid.Add(room.AccessState);
-
-            Assert.True(new RoomRepairService(economy).TryRepair(room));
-            Assert.Equal(new[] { RoomAccessState.Open }, stateWhenPaid);
-            Assert.Equal(100, economy.Money);
-        }
     }
 }

@@ -1,5 +1,6 @@
 using Host;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -20,6 +21,19 @@ namespace Game.Tests
             foreach (string command in commands)
                 Program.Run(command);
             return EngineHost.DescribeScreen();
+        }
+    }
+
+    [Collection("Engine")]
+    public class HostSceneTests
+    {
+        [Fact]
+        public void Scene_LoadsAndTheHudShowsTheStartingMoney()
+        {
+            string screen = Play.Start();
+
+            Assert.Contains("\"ДЕНЬГИ\"\n  \"500\"", screen);
+            Assert.Contains("\"УТРО\"\n  \"07\"", Play.Do("wait 5"));
         }
     }
 }

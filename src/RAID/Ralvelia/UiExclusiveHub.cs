@@ -64,9 +64,13 @@ namespace RAID.Ralvelia
             if (keep != UiExclusiveKind.Lab && _lab != null && _lab.IsOpen)
                 _lab.Close();
             // There is no open-state check for the cradle, so HidePanel runs every time Cradle is
-            // not the kept layer.
+            // not the kept layer. The world selection is cleared too, so a click on the same cradle
+            // opens its panel again.
             if (keep != UiExclusiveKind.Cradle && _cradle != null)
+            {
                 _cradle.HidePanel();
+                FindFirstObjectByType<Landenia.SelectionController>()?.ClearSelection();
+            }
             if (keep != UiExclusiveKind.SpecialOrders && _specialOrders != null && _specialOrders.IsShown)
                 _specialOrders.HideImmediate();
             if (keep != UiExclusiveKind.BasicOrders && _basicOrders != null && _basicOrders.IsShown)

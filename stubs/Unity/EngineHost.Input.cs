@@ -31,7 +31,7 @@ namespace UnityEngine
 
         static partial void OnFrameEnd()
         {
-            // The canvases are laid out again before the frame is shown, so what opened this frame stands in place.
+            // The canvases are laid out before the frame is shown, so what opened this frame stands in place.
             LayOut();
             Mouse m = Mouse.current;
             m.delta.value = Vector2.zero;

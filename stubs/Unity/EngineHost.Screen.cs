@@ -32,7 +32,6 @@ namespace UnityEngine
         static partial void OnFrameStart()
         {
             GUI.Labels.Clear();
-            LayOut();
             ButtonControl left = Mouse.current.leftButton;
             if (!left.wasPressedThisFrame && (_pressedButton is null || left.isPressed))
                 return;

@@ -52,6 +52,9 @@ namespace Game.Tests
             Assert.Contains("\"✓ Гниль\" [button LeftGene1]", screen);
             Assert.Contains("\"Запустить селекцию\" [button StartSelectionButton]", screen);
 
+            // Left and opened again with both flasks filled, the lab offers the start at once.
+            screen = Play.Do("key escape", "wait 1", "mouse 960 452", "click left", "wait 1.5");
+            Assert.Contains("\"Запустить селекцию\" [button StartSelectionButton]", screen);
             Assert.Contains("\"3/3\"", Play.Do("press StartSelectionButton", "wait 2"));
             screen = Play.Do("wait 9");
             Assert.Contains("\"Исследование завершено: Гуль\"", screen);

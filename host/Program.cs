@@ -160,14 +160,17 @@ namespace Host
             }
         }
 
-        /// <summary>Picks an entry of the active dropdown of that name (counted from 0, as the dropdown counts), then a frame.</summary>
+        /// <summary>
+        /// Picks an entry of the dropdown of that name that can be clicked (counted from 0, as the dropdown counts),
+        /// then a frame.
+        /// </summary>
         private static void Choose(string name, int index)
         {
             TMP_Dropdown dropdown = UnityEngine.Object.FindObjectsByType<TMP_Dropdown>(FindObjectsSortMode.None)
-                .FirstOrDefault(d => d.name == name && d.isActiveAndEnabled);
+                .FirstOrDefault(d => d.name == name && EngineHost.CanClick(d));
             if (dropdown == null)
             {
-                Console.WriteLine($"no active dropdown {name}");
+                Console.WriteLine($"no clickable dropdown {name}");
                 return;
             }
 

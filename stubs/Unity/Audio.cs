@@ -1,4 +1,4 @@
-// Stand-in for the engine's API: audio sources remember the clips they played (no real engine here).
+// Stand-in for the engine's API: audio sources remember the clips they played until the screen shows them (no real engine here).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,8 +13,10 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         public float pitch = 1f;
-        public readonly List<(AudioClip clip, float volume)> playedOneShots = new List<(AudioClip clip, float volume)>();
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => playedOneShots.Add((clip, volumeScale));
+        // Every clip played by any source since the screen last showed them.
+        internal static readonly List<AudioClip> Played = new List<AudioClip>();
+
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => Played.Add(clip);
     }
 }

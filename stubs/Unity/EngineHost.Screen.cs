@@ -92,6 +92,7 @@ namespace UnityEngine
             EventSystem.current = null;
             _pressedButton = null;
             RenderSettings.Reset();
+            AudioSource.Played.Clear();
         }
 
         // Active scene objects, depth first in hierarchy order (roots by creation).
@@ -132,7 +133,7 @@ namespace UnityEngine
 
         private static bool Visible(Behaviour b) => OnCanvas(b, out float alpha, out _) && alpha > 0.001f;
 
-        private static bool CanClick(Selectable s)
+        public static bool CanClick(Selectable s)
         {
             if (!s.isActiveAndEnabled || !s.interactable)
                 return false;
@@ -163,7 +164,8 @@ namespace UnityEngine
             return top;
         }
 
-        // The screen as text: UI texts, dropdowns and sliders in hierarchy order, the GUI labels, the 3D view.
+        // The screen as text: UI texts, dropdowns and sliders in hierarchy order, the GUI labels, the 3D view with
+        // its lights, then the sounds played since the last screen.
         public static string DescribeScreen()
         {
             var sb = new StringBuilder("UI:\n");
@@ -200,6 +202,9 @@ namespace UnityEngine
                     .Append(" angles ").Append(Vec(cam.transform.eulerAngles)).Append('\n');
             foreach (GameObject go in objects)
             {
+                if (go.GetComponent<Light>() is Light light)
+                    sb.Append("  light ").Append(go.name).Append(light.enabled ? " on" : " off").Append(" intensity ")
+                        .Append(light.intensity.ToString("0.##", CultureInfo.InvariantCulture)).Append('\n');
                 Renderer r = go.GetComponent<Renderer>();
                 if (r == null || !r.enabled)
                     continue;
@@ -215,6 +220,9 @@ namespace UnityEngine
                     .Append((r.renderingLayerMask & OutlineBit) != 0 ? " outline on" : " outline off").Append('\n');
             }
 
+            foreach (AudioClip clip in AudioSource.Played)
+                sb.Append("  sound ").Append(clip.name).Append('\n');
+            AudioSource.Played.Clear();
             return sb.ToString();
         }
 

@@ -111,7 +111,8 @@ namespace UnityEngine
         private float _simulatedTo, _toEmit;
         public bool isPlaying { get; private set; }
 
-        // Brings the particles up to the current game time: ageing, then emission at the current rate.
+        // Brings the particles up to the current game time: ageing, then emission at the current rate spread over
+        // the step, each particle aged from its moment of emission.
         private void Simulate()
         {
             float dt = Time.time - _simulatedTo;
@@ -126,14 +127,21 @@ namespace UnityEngine
             _toEmit += emission.rateOverTime.constantMax * dt;
             int n = (int)_toEmit;
             _toEmit -= n;
-            Add(n);
+            Add(n, dt);
         }
 
-        private void Add(int count)
+        // Adds the youngest first; over a step of that span the i-th is (i + 0.5) / count of it old, and those
+        // older than their lifetime are already gone.
+        private void Add(int count, float span = 0f)
         {
             float life = (main.startLifetime.constantMin + main.startLifetime.constantMax) * 0.5f;
             for (int i = 0; i < count && _lifeLeft.Count < main.maxParticles; i++)
-                _lifeLeft.Add(life);
+            {
+                float age = span * (i + 0.5f) / count;
+                if (age >= life)
+                    break;
+                _lifeLeft.Add(life - age);
+            }
         }
 
         public int particleCount

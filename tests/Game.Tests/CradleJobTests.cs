@@ -17,7 +17,7 @@ namespace Game.Tests
             Assert.Contains("dropdown MonsterDropdown: \"Зомби\" (1 of 2)", screen);
             Assert.Contains("\"Колыбель\"\n  \"Простаивает\"", screen);
 
-            screen = Play.Do("choose MonsterDropdown 0", "press GrowButton", "wait 5");
+            screen = Play.Do("choose MonsterDropdown 0", "press GrowButton", "wait 5", "choose MonsterDropdown 1");
             Assert.Contains("dropdown MonsterDropdown: \"Зомби\" (1 of 2) [disabled]", screen);
             Assert.Contains("\"Зомби растет: 25%\"", screen);
             Assert.Contains("\"Остановить\" [button StopButton]", screen);

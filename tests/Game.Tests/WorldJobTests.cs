@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using RAID.Ralvelia;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -28,16 +29,19 @@ namespace Game.Tests
             // Tonight's storm is certain; 06:00 + 44 s of a 96-second day is 17:00.
             var storm = Find<StormWeather>();
             Kit.Set(Kit.Get<WeatherEventSchedule>(storm, "_schedule"), "startChance", 1f);
-            var lamps = Object.FindObjectsByType<Light>(FindObjectsSortMode.None).Where(l => l.type != LightType.Directional).ToList();
-            Assert.All(lamps, l => Assert.False(l.enabled));
+            Assert.Contains("light Lamp off intensity 1", screen);
 
-            Assert.Contains("\"ВЕЧЕР\"\n  \"17\"", Play.Do("wait 44.2"));
+            string evening = Play.Do("wait 44.2");
+            Assert.Contains("\"ВЕЧЕР\"\n  \"17\"", evening);
             Assert.Equal(DayPhase.Evening, Find<DayNightModule>().CurrentPhase);
-            Assert.All(lamps, l => Assert.True(l.enabled));
-            Play.Do("wait 3");
+            Assert.DoesNotContain("light Lamp off", evening);
+            Assert.Contains("light Lamp on intensity 1", evening);
+
+            // 1200 drops a second living about a second each: the rain holds about 1200, thunder follows lightning.
+            screen = Play.Do("wait 3");
             Assert.Equal(1200f, storm.GetComponent<ParticleSystem>().emission.rateOverTime.constantMax);
-            Assert.True(storm.GetComponent<ParticleSystem>().particleCount > 0);
-            Assert.NotEmpty(storm.GetComponent<AudioSource>().playedOneShots);
+            Assert.InRange(int.Parse(Regex.Match(screen, @"StormWeather at \S+ \S+ \S+ particles (\d+)").Groups[1].Value), 1000, 1400);
+            Assert.Matches(@"\n  sound Thunder\d\n", evening + screen);
         }
 
         [Fact]

@@ -10,16 +10,16 @@ namespace Landenia
     public class ContractSystem
     {
         /// <summary>Reward = IngredientsCost × this. Example: cost 20 pays 60.</summary>
-        public const double RewardPerIngredientsCost = 3.0;
+        private const double RewardPerIngredientsCost = 3.0;
 
         /// <summary>Penalty = IngredientsCost × this. Example: cost 20 costs 20.</summary>
-        public const double PenaltyPerIngredientsCost = 1.0;
+        private const double PenaltyPerIngredientsCost = 1.0;
 
         /// <summary>Time to accept an offer = GrowthDuration × this.</summary>
-        public const double OfferTimePerGrowthDuration = 2.0;
+        private const double OfferTimePerGrowthDuration = 2.0;
 
         /// <summary>Time to deliver an accepted contract = GrowthDuration × this.</summary>
-        public const double DeliveryTimePerGrowthDuration = 3.0;
+        private const double DeliveryTimePerGrowthDuration = 3.0;
 
         private readonly List<Client> _clients;
         private readonly Economy _economy;

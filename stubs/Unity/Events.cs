@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
     {
@@ -20,19 +19,6 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (UnityAction a in _listeners.ToArray()) a();
-        }
-    }
-
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (UnityAction<T0> a in _listeners.ToArray()) a(arg0);
         }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
@@ -16,7 +15,6 @@ namespace UnityEngine
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             unscaledTime += dt;
             time += deltaTime;
@@ -25,7 +23,7 @@ namespace UnityEngine
 
         internal static void Clear()
         {
-            deltaTime = unscaledDeltaTime = time = unscaledTime = 0f;
+            deltaTime = time = unscaledTime = 0f;
             frameCount = 0;
             timeScale = 1f;
         }

@@ -73,7 +73,6 @@ namespace UnityEngine
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public void SetInt(string name, int v) => SetFloat(name, v);
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public class Renderer : Component

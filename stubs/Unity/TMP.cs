@@ -1,7 +1,6 @@
 // Stand-in for the engine's API: the text-mesh UI texts and dropdown (no real engine here).
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -23,7 +22,6 @@ namespace TMPro
 
         public List<OptionData> options = new List<OptionData>();
         public TMP_Text captionText;
-        public UnityEvent<int> onValueChanged = new UnityEvent<int>();
         private int _value;
 
         public int value
@@ -36,7 +34,6 @@ namespace TMPro
                     return;
                 _value = v;
                 RefreshShownValue();
-                onValueChanged.Invoke(v);
             }
         }
 

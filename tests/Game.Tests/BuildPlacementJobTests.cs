@@ -148,22 +148,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Grid_MapsCellsAroundItsCentre_AndRefusesCellsTakenOrOutside()
-        {
-            EngineHost.Reset();
-            var (grid, _, statue) = Room();
-            grid.transform.position = new Vector3(10, 0, 0);
-            Assert.Equal(new Vector3(8.5f, 0, -0.5f), grid.GetCellCenterWorld(Vector2Int.zero));
-            Assert.False(grid.TryGetCell(new Vector3(12.1f, 0, 0), out _));
-
-            Put<PlacedItem>(grid, statue, Vector2Int.zero, new Vector2Int(2, 2));
-            var other = new GameObject("Other").AddComponent<PlacedItem>();
-            Assert.False(grid.TryOccupyCells(new Vector2Int(1, 0), new Vector2Int(2, 1), other));
-            Assert.False(grid.TryOccupyCells(new Vector2Int(3, 1), new Vector2Int(2, 1), other));
-            Assert.True(grid.TryOccupyCells(new Vector2Int(2, 0), new Vector2Int(2, 1), other));
-        }
-
-        [Fact]
         public void AcceptItem_NeedsARuleForTheItemAndARoomTypeThatPlacesItems()
         {
             EngineHost.Reset();

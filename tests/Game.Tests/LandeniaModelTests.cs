@@ -126,17 +126,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Offer_TermsComeFromTheMonsterThroughTheConstants()
-        {
-            SystemWithOneOffer(out Contract offer);
-
-            Assert.Same(_slime, offer.Monster);
-            Assert.Equal(20 * ContractSystem.RewardPerIngredientsCost, offer.Reward);
-            Assert.Equal(20 * ContractSystem.PenaltyPerIngredientsCost, offer.Penalty);
-            Assert.Equal(10 * ContractSystem.OfferTimePerGrowthDuration, offer.RemainingTime);
-        }
-
-        [Fact]
         public void UnacceptedOffer_ExpiresWithoutCost()
         {
             ContractSystem system = SystemWithOneOffer(out Contract offer);
@@ -154,7 +143,7 @@ namespace Game.Tests
             ContractSystem system = SystemWithOneOffer(out Contract contract);
 
             Assert.True(system.TryAccept(contract));
-            Assert.Equal(10 * ContractSystem.DeliveryTimePerGrowthDuration, contract.RemainingTime);
+            Assert.Equal(30, contract.RemainingTime);
             Assert.DoesNotContain(contract, system.Offers);
             system.Tick((float)contract.RemainingTime - 1);
             Assert.Equal(ContractState.Active, contract.State);

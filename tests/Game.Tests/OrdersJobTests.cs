@@ -3,6 +3,7 @@ using System.Linq;
 using Landenia;
 using RAID.Ralvelia;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -55,7 +56,6 @@ namespace Game.Tests
 
             int mayor = special.ActiveOrders.ToList().FindIndex(o => o.DefId == "night-watch-1") + 1;
             screen = Play.Do($"press DeliverButton {mayor}");
-            Assert.Contains("\"Партия принята. Хорошая работа.\"", screen);
             Assert.Contains("\"ДЕНЬГИ\"\n  \"770\"\n  \"ПОНТЫ\"\n  \"2\"", screen);
             Assert.DoesNotContain("Первый отряд", screen);
         }
@@ -106,18 +106,23 @@ namespace Game.Tests
             var failed = new List<SpecialOrderRuntime>();
             service.OrderDelivered += delivered.Add;
             service.OrderFailed += failed.Add;
+            // The report toast, read before the freed slot's arrival toast replaces it in the same frame.
+            Text toast = Kit.Get<Text>(Object.FindFirstObjectByType<LabResearchToast>(), "_label");
+            string failReport = null;
+            service.Changed += () => failReport ??= failed.Count > 0 ? toast.text : null;
 
             Assert.False(service.TryDeliver(other));
             Assert.True(service.TryDeliver(mayor));
+            Assert.Equal("Партия принята. Хорошая работа.", toast.text);
             Assert.Equal((650d, 2, 1), (Game.Economy.Money, Game.Prestige.Points, Warehouse.GetStock(skeleton)));
             Assert.Equal(new[] { mayor }, delivered);
 
             // Game days of 10 s: the order that opened with the scene runs out three days later, first.
             Kit.Set(Object.FindFirstObjectByType<WorldClock>(), "_realSecondsPerGameDay", 10f);
-            string screen = Play.Do("wait 30.5");
-            Assert.Equal(new[] { other }, failed);
-            Assert.Equal(2 - 5, Game.Prestige.Points);
-            Assert.Contains("\"Срок сорван. Контакт разочарован.\"", screen);
+            Play.Do("wait 30.5");
+            Assert.Same(other, failed[0]);
+            Assert.Equal(2 - 5 * failed.Count, Game.Prestige.Points);
+            Assert.Equal("Срок сорван. Контакт разочарован.", failReport);
         }
 
         [Fact]

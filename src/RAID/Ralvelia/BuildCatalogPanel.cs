@@ -66,32 +66,18 @@ namespace RAID.Ralvelia
                 _controller.ItemChosen -= OnItemChosen;
         }
 
-        /// <summary>
-        /// Without a controller the button still opens and closes the window itself.
-        /// </summary>
         private void OnOpenClicked()
         {
-            bool shown = _controller != null ? _controller.IsShown : IsShown;
-            if (shown)
-                Close();
-            else if (_controller != null)
-                _controller.Show();
+            if (_controller.IsShown)
+                _controller.Hide();
             else
-                Show();
+                _controller.Show();
         }
 
         /// <summary>
         /// Placement starts on a chosen card, so the catalog gets out of the way.
         /// </summary>
-        private void OnItemChosen() => Close();
-
-        private void Close()
-        {
-            if (_controller != null)
-                _controller.Hide();
-            else
-                Hide();
-        }
+        private void OnItemChosen() => _controller.Hide();
 
         private void Show()
         {
@@ -114,19 +100,10 @@ namespace RAID.Ralvelia
         }
 
         /// <summary>
-        /// A built root is an empty window: the cards container belongs to the controller, so a
-        /// scene that wants cards inside the window puts that container under its own root.
+        /// The scene gives the catalog's root; a missing open button is built.
         /// </summary>
         private void BuildMissing()
         {
-            if (_catalogRoot == null)
-            {
-                var window = UiPanelBuilder.Window("BuildCatalogWindow", transform, new Vector2(760f, 420f),
-                    "СТРОИТЕЛЬСТВО", out Button close);
-                close.onClick.AddListener(Close);
-                _catalogRoot = window.gameObject;
-            }
-
             if (_openButton == null)
             {
                 _openButton = UiPanelBuilder.Button("BuildOpenButton", transform, "СТРОИТЬ",

@@ -25,8 +25,6 @@ namespace RAID.Ralvelia
         [SerializeField, Min(1)] private int _fallbackSlots = 2;
         [Tooltip("За сколько игровых дней до конца предупредить (один раз на заказ).")]
         [SerializeField] private float _deadlineWarningDays = 1f;
-        [Tooltip("Секунд до нового заказа после сдачи или провала: тост с отчётом успевает показаться.")]
-        [SerializeField] private float _refillDelaySeconds = 3f;
 
         private readonly SpecialOrderCatalogState _state = new SpecialOrderCatalogState();
         private readonly List<SpecialOrderRuntime> _active = new List<SpecialOrderRuntime>();
@@ -40,11 +38,6 @@ namespace RAID.Ralvelia
         /// Re-entry guard: consuming stock raises StockChanged, which would recalculate again.
         /// </summary>
         private bool _processing;
-        /// <summary>
-        /// Time.time before which freed slots stay empty, so an arrival toast does not replace the
-        /// report toast of the order that just left.
-        /// </summary>
-        private float _refillAt;
 
         public IReadOnlyList<SpecialOrderRuntime> ActiveOrders => _active;
         public event Action Changed;
@@ -109,8 +102,7 @@ namespace RAID.Ralvelia
             if (gameSeconds > 0f)
                 TickDeadlines(gameSeconds);
 
-            if (Time.time >= _refillAt)
-                FillSlots();
+            FillSlots();
             ProcessProgress();
         }
 
@@ -128,9 +120,7 @@ namespace RAID.Ralvelia
                     continue;
                 }
 
-                // Orders no longer than the warning window are not warned about at once.
-                if (order.DurationDays > _deadlineWarningDays && order.RemainingDays <= _deadlineWarningDays
-                    && _warned.Add(order))
+                if (order.RemainingDays <= _deadlineWarningDays && _warned.Add(order))
                     _toast?.ShowSpecialOrderDeadlineSoon(order.Customer.DisplayName);
             }
         }
@@ -300,7 +290,6 @@ namespace RAID.Ralvelia
         {
             _active.Remove(order);
             _warned.Remove(order);
-            _refillAt = Time.time + _refillDelaySeconds;
             RecalculateSoftProgress();
         }
 

@@ -98,7 +98,7 @@ namespace Landenia
 
             // Inactive rooms are included so rooms that become active later still count toward
             // capacity.
-            RoomGrid[] roomGrids = FindObjectsByType<RoomGrid>(FindObjectsInactive.Include);
+            RoomGrid[] roomGrids = FindObjectsByType<RoomGrid>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             _roomStorageCapacitySource = new RoomStorageCapacitySource(_baseStorageCapacity, roomGrids);
             _storage = new Storage(_roomStorageCapacitySource);
             // FindUnlockSource may return null when no behaviour in the scene implements the

@@ -105,6 +105,9 @@ namespace Landenia
             // Clears the left-click selection so the room repair panel and this menu are never
             // open together.
             _selectionController.ClearSelection();
+            // A sale confirmation still open for the previous item is closed, so confirming can
+            // only sell the item it was opened for.
+            _saleConfirmationPanel.SetActive(false);
             
             CurrentItem = item;
             if (CurrentItem == null)

@@ -85,7 +85,7 @@ namespace Landenia
             }
 
             // Example: Price 100 with coefficient 0.5 refunds 50. Storage capacity is checked in
-            // CanSell, but this method never lowers it.
+            // CanSell and falls with the released cells, as it is read from the items in the grids.
             _economy.Receive(placedItem.Data.Price * _sellCoefficient);
             _placedItemPrestigeService.TryRemoveOnSale(placedItem);
 

@@ -41,7 +41,8 @@ namespace Landenia
         private Material _ghostInvalid;
         
         /// <summary>
-        /// Only the NoBuildSurface value is ever set here; other reasons are never written.
+        /// Why the hovered placement is refused, written every frame of placement; None when it
+        /// can be placed.
         /// </summary>
         [SerializeField]
         private PlacementInvalidReasons _invalidReason;
@@ -113,6 +114,8 @@ namespace Landenia
             // Moves cost nothing, so money is only checked for new items.
             var economyAccepted = _currentMode != PlacementMode.NewItem || _economy.Money >= _placeableData.Price;
             var canPlace = roomAccepted && economyAccepted;
+            _invalidReason = !roomAccepted ? PlacementInvalidReasons.IncompatibleRoom
+                : !economyAccepted ? PlacementInvalidReasons.NotEnoughMoney : PlacementInvalidReasons.None;
 
             // The loop does not stop at the first blocked cell, so every cell still gets its debug
             // ray.
@@ -131,6 +134,7 @@ namespace Landenia
                     if (!available)
                     {
                         canPlace = false;
+                        _invalidReason = PlacementInvalidReasons.Occupied;
                     }
 
                     var cellCenter = roomGrid.GetCellCenterWorld(currentCell);

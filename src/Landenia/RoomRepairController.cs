@@ -67,11 +67,11 @@ namespace Landenia
 
         /// <summary>
         /// Any selection that is not a RoomView, including null, hides the panel and forgets the
-        /// room.
+        /// room; so does a selection made before Initialize, which opens the panel later.
         /// </summary>
         private void OpenPanel(IInteractable interactable)
         {
-            if (interactable is RoomView roomView)
+            if (interactable is RoomView roomView && _roomRepairService != null)
             {
                 _currentRoom = roomView.Room;
                 _roomRepairView.Show(_currentRoom);

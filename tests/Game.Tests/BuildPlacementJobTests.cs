@@ -67,6 +67,15 @@ namespace Game.Tests
             Assert.True(shelf == null);
             Assert.Contains("\"ДЕНЬГИ\"\n  \"460\"", screen);
             Assert.Contains("\"СКЛАД\"\n  \"6/10\"", screen);
+
+            // A right-click on another shelf while a sale waits for confirmation closes the confirmation.
+            Buy(1);
+            ClickAt(Cell(2, 3));
+            ClickAt(Cell(0, 3));
+            Play.Do("key escape");
+            ClickAt(Cell(2, 3), "right");
+            Play.Do("press SellButton");
+            Assert.DoesNotContain("ConfirmSaleButton", ClickAt(Cell(0, 3), "right"));
         }
 
         [Fact]

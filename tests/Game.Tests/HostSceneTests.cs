@@ -1,4 +1,5 @@
 using Host;
+using RAID.Ralvelia;
 using UnityEngine;
 using Xunit;
 
@@ -33,7 +34,26 @@ namespace Game.Tests
             string screen = Play.Start();
 
             Assert.Contains("\"ДЕНЬГИ\"\n  \"500\"", screen);
-            Assert.Contains("\"УТРО\"\n  \"07\"", Play.Do("wait 5"));
+            Assert.Contains("\"УТРО\"\n  \"07:15\"", Play.Do("wait 5"));
+        }
+
+        [Fact]
+        public void Services_LookUpAgainWhatTheirFieldsHoldDestroyed()
+        {
+            Play.Start();
+            var woken = new (MonoBehaviour, string[])[]
+            {
+                (Kit.WakeWithDestroyed<BasicOrdersService>("_warehouse", "_gameManager"), new[] { "_warehouse", "_gameManager" }),
+                (Kit.WakeWithDestroyed<DayNightModule>("_worldClock"), new[] { "_worldClock" }),
+                (Kit.WakeWithDestroyed<ResourceStatsHud>("_clock", "_gameManager"), new[] { "_clock", "_gameManager" }),
+                (Kit.WakeWithDestroyed<LabSelectionStartButton>("_selection"), new[] { "_selection" }),
+                (Kit.WakeWithDestroyed<PeriodStatsTracker>("_clock", "_basicOrders", "_specialOrders"),
+                    new[] { "_clock", "_basicOrders", "_specialOrders" }),
+            };
+
+            foreach (var (component, fields) in woken)
+                foreach (string field in fields)
+                    Assert.True(Kit.Get<Object>(component, field) != null, component.GetType().Name + "." + field);
         }
     }
 }

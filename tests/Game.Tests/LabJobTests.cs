@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using Landenia;
 using RAID.Ralvelia;
+using RAID.Ralvelia.Tweening;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -91,6 +92,41 @@ namespace Game.Tests
             Assert.DoesNotContain("ExitButtonLab", screen);
             // The camera pulled back above the lab; world hover works again.
             Assert.Contains("Lab at (-10, 0, 2) outline on", Play.Do("mouse 960 450", "wait 0.2"));
+
+            // A panel that starts inactive shows on its first call too.
+            var panel = new GameObject("AlreadyOpened", typeof(RectTransform), typeof(CanvasGroup));
+            panel.SetActive(false);
+            panel.AddComponent<LabAlreadyOpenedPanel>().Show("Результат уже открыт");
+            Play.Do("wait 1");
+            Assert.True(panel.activeSelf);
+            Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
+        }
+
+        [Fact]
+        public void Lab_WithoutASelectionController_LocksTheCameraUntilItsInteractionIsSwitchedOff()
+        {
+            Play.Start();
+            var interaction = Find<LabInteractionController>();
+            Kit.Set(interaction, "_selectionController", null);
+            Play.Do("mouse 420 674", "wait 0.2", "click left", "wait 2");
+            Assert.True(Find<StrategyCameraController>().IsInputLocked);
+
+            interaction.enabled = false;
+            Assert.False(Find<StrategyCameraController>().IsInputLocked);
+        }
+
+        [Fact]
+        public void Tweens_KillWithCompleteLetsACallbackKillAnotherTween()
+        {
+            Play.Start();
+            object first = new object(), second = new object();
+            float secondValue = 0f;
+            DOTween.To(v => secondValue = v, 1f, Ease.Linear, second);
+            DOTween.To(_ => { }, 1f, Ease.Linear, first).OnComplete(() => DOTween.Kill(second));
+
+            DOTween.Kill(first, complete: true);
+            Play.Do("wait 2");
+            Assert.True(secondValue < 0.5f);
         }
 
         [Fact]
@@ -169,7 +205,10 @@ namespace Game.Tests
             Assert.DoesNotContain(warehouse.GetFreeFor(colbs[1], colbs), m => m.Item1 == zombie);
             Assert.Contains((zombie, 1), warehouse.GetFreeFor(colbs[0], colbs));
 
+            int freeSeen = -1;
+            warehouse.StockChanged += () => freeSeen = warehouse.GetFreeStock(zombie);
             Assert.True(warehouse.TryCommitReservation(zombie, 2));
+            Assert.Equal(1, freeSeen);
             Assert.Equal(1, warehouse.GetStock(zombie));
             Assert.Equal(0, warehouse.GetReserved(zombie));
         }

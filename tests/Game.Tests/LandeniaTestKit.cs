@@ -24,6 +24,23 @@ namespace Game.Tests
 
         public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
 
+        /// <summary>Wakes a new T whose named fields hold destroyed objects, as a reloaded scene leaves them, and runs its Start.</summary>
+        public static T WakeWithDestroyed<T>(params string[] fields) where T : MonoBehaviour
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            T component = go.AddComponent<T>();
+            var destroyed = new GameObject("Destroyed");
+            destroyed.SetActive(false);
+            foreach (string field in fields)
+                Set(component, field, destroyed.AddComponent(Field(component, field).FieldType));
+            UnityEngine.Object.Destroy(destroyed);
+            EngineHost.RunFrame();
+            go.SetActive(true);
+            EngineHost.RunFrame();
+            return component;
+        }
+
         private static FieldInfo Field(object target, string field)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)

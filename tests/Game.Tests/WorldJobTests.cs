@@ -19,20 +19,20 @@ namespace Game.Tests
         public void Player_PansTurnsAndZooms_ThenTheDayTurnsIntoAStormyEvening()
         {
             string screen = Play.Start();
-            Assert.Contains("\"ГОД\"\n  \"1818\"\n  \"НЕДЕЛЯ\"\n  \"1\"\n  \"ДЕНЬ\"\n  \"1\"\n  \"УТРО\"\n  \"06\"", screen);
+            Assert.Contains("\"ГОД\"\n  \"1818\"\n  \"НЕДЕЛЯ\"\n  \"1\"\n  \"ДЕНЬ\"\n  \"1\"\n  \"УТРО\"\n  \"06:00\"", screen);
             Assert.Contains("camera Main Camera at (0, 12, -12) angles (45, 0, 0)", screen);
 
             Assert.Contains("camera Main Camera at (0, 12, -2) angles (45, 0, 0)", Play.Do("hold w 0.5"));
             Assert.Contains("camera Main Camera at (-12, 12, 10) angles (45, 90, 0)", Play.Do("hold q 1"));
             Assert.Contains("camera Main Camera at (-4.24, 4.24, 10) angles (45, 90, 0)", Play.Do("scroll 120"));
 
-            // Tonight's storm is certain; 06:00 + 44 s of a 96-second day is 17:00.
+            // Tonight's storm is certain; 06:00 + 1.5 s held + 44.2 s of a 96-second day is 17:26.
             var storm = Find<StormWeather>();
             Kit.Set(Kit.Get<WeatherEventSchedule>(storm, "_schedule"), "startChance", 1f);
             Assert.Contains("light Lamp off intensity 1", screen);
 
             string evening = Play.Do("wait 44.2");
-            Assert.Contains("\"ВЕЧЕР\"\n  \"17\"", evening);
+            Assert.Contains("\"ВЕЧЕР\"\n  \"17:26\"", evening);
             Assert.Equal(DayPhase.Evening, Find<DayNightModule>().CurrentPhase);
             Assert.DoesNotContain("light Lamp off", evening);
             Assert.Contains("light Lamp on intensity 1", evening);
@@ -89,7 +89,7 @@ namespace Game.Tests
             for (int i = 0; i < 67; i++)
                 EngineHost.RunFrame(1f);
             Assert.Equal((1818, 1, 7, 7), (clock.Year, clock.WeekNumber, clock.DayOfWeek, clock.DayNumber));
-            Assert.Equal(("НОЧЬ", "22"), (clock.FormatPhaseLabel(), clock.FormatClock()));
+            Assert.Equal(("НОЧЬ", "22:48"), (clock.FormatPhaseLabel(), clock.FormatClock()));
 
             EngineHost.RunFrame(1f);
             Assert.Equal((2, 1, 8), (clock.WeekNumber, clock.DayOfWeek, clock.DayNumber));

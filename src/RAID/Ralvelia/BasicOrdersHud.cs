@@ -12,10 +12,10 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            _service ??= GetComponent<BasicOrdersService>();
+            if (_service == null) _service = GetComponent<BasicOrdersService>();
             // Passing true also searches inactive children, so a panel that starts hidden is still
             // found.
-            _panel ??= GetComponentInChildren<BasicOrdersPanel>(true);
+            if (_panel == null) _panel = GetComponentInChildren<BasicOrdersPanel>(true);
 
             if (_panel != null && _service != null)
             {

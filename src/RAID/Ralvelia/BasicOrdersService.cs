@@ -109,8 +109,8 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            if (_warehouse is null) _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
-            if (_gameManager is null) _gameManager = FindFirstObjectByType<GameManager>();
+            if (_warehouse == null) _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
+            if (_gameManager == null) _gameManager = FindFirstObjectByType<GameManager>();
         }
 
         private void OnEnable()
@@ -126,8 +126,8 @@ namespace RAID.Ralvelia
         private void Start()
         {
             _started = true;
-            if (_warehouse is null) _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
-            if (_gameManager is null) _gameManager = FindFirstObjectByType<GameManager>();
+            if (_warehouse == null) _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
+            if (_gameManager == null) _gameManager = FindFirstObjectByType<GameManager>();
             _economy = _gameManager != null ? _gameManager.Economy : null;
 
             if (_warehouse != null)

@@ -38,7 +38,7 @@ namespace RAID.Ralvelia
         private void Awake()
         {
             _instance = this;
-            if (_controller is null)
+            if (_controller == null)
                 _controller = FindFirstObjectByType<BuildCatalogController>();
 
             if (_buildIfMissing)

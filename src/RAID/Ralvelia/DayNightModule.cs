@@ -144,7 +144,7 @@ namespace RAID.Ralvelia
                 // The clock, when found, takes over phase changes. Local timers then never
                 // advance, so the elapsed time stays at 0 and the atmosphere holds the current
                 // phase's preset instead of blending.
-                _worldClock ??= WorldClock.Resolve();
+                if (_worldClock == null) _worldClock = WorldClock.Resolve();
                 if (_worldClock != null)
                 {
                     // Forced so triggers and events fire even when the clock's phase equals the
@@ -177,6 +177,26 @@ namespace RAID.Ralvelia
                 // Only the runtime copy is destroyed. The skybox asset it was cloned from stays
                 // untouched.
                 Destroy(_skyboxInstance);
+            }
+
+            if (_materialInstances != null)
+            {
+                // The per-renderer copies made by renderer.materials are this module's to destroy.
+                foreach (var materials in _materialInstances)
+                {
+                    if (materials == null)
+                    {
+                        continue;
+                    }
+
+                    foreach (var material in materials)
+                    {
+                        if (material != null)
+                        {
+                            Destroy(material);
+                        }
+                    }
+                }
             }
         }
 

@@ -176,6 +176,10 @@ namespace RAID.Ralvelia
         {
             if (!gameObject.activeSelf)
                 gameObject.SetActive(true);
+            // The first activation of a panel that started inactive runs Awake, which hides it
+            // again.
+            if (!gameObject.activeSelf)
+                gameObject.SetActive(true);
         }
 
         private void SetPos(Vector2 pos)

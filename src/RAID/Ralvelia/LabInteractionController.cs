@@ -70,35 +70,34 @@ namespace RAID.Ralvelia
 
         private void OnValidate()
         {
-            // OnValidate runs in the editor, where "is null" skips Unity's overloaded null check;
-            // Awake repeats these lookups with "==" so destroyed references are also caught at
+            // OnValidate runs in the editor; Awake repeats these lookups so they are also made at
             // runtime.
-            if (_camera is null)
+            if (_camera == null)
             {
                 _camera = Camera.main;
             }
 
-            if (_cameraController is null)
+            if (_cameraController == null)
             {
                 _cameraController = FindFirstObjectByType<StrategyCameraController>();
             }
 
-            if (_selectionController is null)
+            if (_selectionController == null)
             {
                 _selectionController = FindFirstObjectByType<LabSelectionController>();
             }
 
-            if (_worldCameraController is null)
+            if (_worldCameraController == null)
             {
                 _worldCameraController = FindFirstObjectByType<CameraController>();
             }
 
-            if (_worldSelection is null)
+            if (_worldSelection == null)
             {
                 _worldSelection = FindFirstObjectByType<SelectionController>();
             }
 
-            if (_placementController is null)
+            if (_placementController == null)
             {
                 _placementController = FindFirstObjectByType<PlacementController>();
             }
@@ -158,7 +157,7 @@ namespace RAID.Ralvelia
         /// </summary>
         private void OnEnable()
         {
-            if (_placementController is null)
+            if (_placementController == null)
             {
                 _placementController = FindFirstObjectByType<PlacementController>();
             }
@@ -183,8 +182,15 @@ namespace RAID.Ralvelia
             ClearWorldHover();
             ClearColbHover();
             ClearSelection();
+            // Without a LabSelectionController, OnFocusCompleted locked the strategy camera.
+            if (_mode == Mode.LabSelection && _selectionController == null)
+            {
+                _cameraController?.SetInputLocked(false);
+            }
+
             SetWorldInteractionsSuppressed(false);
             _interactionsBlocked = false;
+            _placementActive = false;
             _mode = Mode.World;
         }
 
@@ -254,6 +260,11 @@ namespace RAID.Ralvelia
             ClearColbHover();
             ClearSelection();
             _onColbSelected = null;
+            if (_mode == Mode.LabSelection && _selectionController == null)
+            {
+                _cameraController?.SetInputLocked(false);
+            }
+
             _mode = Mode.World;
             ForceClearAllColbOutlines();
             SetWorldInteractionsSuppressed(false);

@@ -73,17 +73,17 @@ namespace RAID.Ralvelia
                 }
             }
 
-            if (_warehouse is null)
+            if (_warehouse == null)
             {
                 _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
             }
 
-            if (_selection is null)
+            if (_selection == null)
             {
                 _selection = FindFirstObjectByType<LabSelectionController>();
             }
 
-            if (_startButton is null)
+            if (_startButton == null)
             {
                 _startButton = FindFirstObjectByType<LabSelectionStartButton>();
             }
@@ -101,17 +101,17 @@ namespace RAID.Ralvelia
                 _listRoot = gameObject;
             }
 
-            if (_warehouse is null)
+            if (_warehouse == null)
             {
                 _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
             }
 
-            if (_selection is null)
+            if (_selection == null)
             {
                 _selection = FindFirstObjectByType<LabSelectionController>();
             }
 
-            if (_startButton is null)
+            if (_startButton == null)
             {
                 _startButton = FindFirstObjectByType<LabSelectionStartButton>();
             }

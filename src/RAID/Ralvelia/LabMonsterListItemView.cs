@@ -124,9 +124,9 @@ namespace RAID.Ralvelia
 
         private void EnsureRefs()
         {
-            // "is null" bypasses Unity's null overload, so a destroyed but still referenced button
-            // is not replaced.
-            if (_button is null)
+            // "==" uses Unity's null overload, so a destroyed but still referenced button is
+            // replaced too.
+            if (_button == null)
             {
                 _button = GetComponent<Button>();
             }

@@ -27,7 +27,7 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            if (_warehouse is null)
+            if (_warehouse == null)
             {
                 _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
             }
@@ -50,7 +50,7 @@ namespace RAID.Ralvelia
                 return;
             }
 
-            if (_warehouse is null)
+            if (_warehouse == null)
             {
                 _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
             }

@@ -123,6 +123,8 @@ namespace RAID.Ralvelia
                 if (left <= 0) _reserved.Remove(monster);
                 else _reserved[monster] = left;
             }
+            // The consume above raised StockChanged while the reservation still counted.
+            StockChanged?.Invoke();
             return true;
         }
 

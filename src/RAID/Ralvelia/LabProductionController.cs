@@ -53,10 +53,10 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            _warehouse ??= FindFirstObjectByType<LabMonsterWarehouse>();
-            _unlockRegistry ??= FindFirstObjectByType<LabMonsterUnlockRegistry>();
-            _geneCatalog ??= FindFirstObjectByType<LabMonsterGeneCatalog>();
-            _researchToast ??= FindFirstObjectByType<LabResearchToast>();
+            if (_warehouse == null) _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
+            if (_unlockRegistry == null) _unlockRegistry = FindFirstObjectByType<LabMonsterUnlockRegistry>();
+            if (_geneCatalog == null) _geneCatalog = FindFirstObjectByType<LabMonsterGeneCatalog>();
+            if (_researchToast == null) _researchToast = FindFirstObjectByType<LabResearchToast>();
 
             ResetProgressUi();
             SetProgressVisible(false);

@@ -32,10 +32,10 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            // The ??= operator does not see a destroyed Unity object as null; it only fills fields
-            // that were never assigned.
-            _root ??= GetComponent<RectTransform>();
-            _canvasGroup ??= GetComponent<CanvasGroup>();
+            // "==" also sees an empty inspector slot or a destroyed object as null, so both are
+            // filled.
+            if (_root == null) _root = GetComponent<RectTransform>();
+            if (_canvasGroup == null) _canvasGroup = GetComponent<CanvasGroup>();
             if (_label == null)
             {
                 var t = transform.Find("Label");

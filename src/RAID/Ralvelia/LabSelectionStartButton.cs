@@ -42,11 +42,11 @@ namespace RAID.Ralvelia
                 }
             }
 
-            if (_selection is null) _selection = FindFirstObjectByType<LabSelectionController>();
+            if (_selection == null) _selection = FindFirstObjectByType<LabSelectionController>();
 
             if (_root != null)
             {
-                if (_button is null) _button = _root.GetComponent<Button>();
+                if (_button == null) _button = _root.GetComponent<Button>();
                 if (_label == null)
                 {
                     var t = _root.Find("Label");
@@ -57,8 +57,8 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            if (_selection is null) _selection = FindFirstObjectByType<LabSelectionController>();
-            if (_root != null && _button is null) _button = _root.GetComponent<Button>();
+            if (_selection == null) _selection = FindFirstObjectByType<LabSelectionController>();
+            if (_root != null && _button == null) _button = _root.GetComponent<Button>();
 
             if (_button != null)
             {

@@ -287,8 +287,9 @@ namespace RAID.Ralvelia
             // their properties differently.
             if (mat.HasProperty("_Surface"))
                 mat.SetFloat("_Surface", 1f);
+            // The pipeline's blend modes: 0 alpha, 1 premultiply, 2 additive, 3 multiply.
             if (mat.HasProperty("_Blend"))
-                mat.SetFloat("_Blend", 0f);
+                mat.SetFloat("_Blend", 2f);
             if (mat.HasProperty("_ColorMode"))
                 mat.SetFloat("_ColorMode", 1f);
             if (mat.HasProperty("_BaseColor"))

@@ -281,27 +281,27 @@ namespace RAID.Ralvelia
         {
             Instance = this;
 
-            if (_clock is null)
+            if (_clock == null)
             {
                 _clock = WorldClock.Resolve();
             }
 
-            if (_gameManager is null)
+            if (_gameManager == null)
             {
                 _gameManager = FindFirstObjectByType<GameManager>();
             }
 
-            if (_basicOrders is null)
+            if (_basicOrders == null)
             {
                 _basicOrders = FindFirstObjectByType<BasicOrdersService>();
             }
 
-            if (_specialOrders is null)
+            if (_specialOrders == null)
             {
                 _specialOrders = FindFirstObjectByType<SpecialOrdersService>();
             }
 
-            if (_toast is null)
+            if (_toast == null)
             {
                 _toast = FindFirstObjectByType<LabResearchToast>();
             }
@@ -330,15 +330,15 @@ namespace RAID.Ralvelia
         private void Start()
         {
             _started = true;
-            if (_basicOrders is null)
+            if (_basicOrders == null)
             {
                 _basicOrders = FindFirstObjectByType<BasicOrdersService>();
             }
-            if (_specialOrders is null)
+            if (_specialOrders == null)
             {
                 _specialOrders = FindFirstObjectByType<SpecialOrdersService>();
             }
-            if (_toast is null)
+            if (_toast == null)
             {
                 _toast = FindFirstObjectByType<LabResearchToast>();
             }
@@ -414,7 +414,7 @@ namespace RAID.Ralvelia
 
         private void BindClock(bool subscribe)
         {
-            if (_clock is null)
+            if (_clock == null)
             {
                 _clock = WorldClock.Resolve();
             }

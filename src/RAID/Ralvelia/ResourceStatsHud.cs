@@ -72,9 +72,9 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            if (_clock is null)
+            if (_clock == null)
                 _clock = WorldClock.Resolve();
-            if (_gameManager is null)
+            if (_gameManager == null)
                 _gameManager = FindFirstObjectByType<GameManager>();
 
             EnsureReady();
@@ -145,7 +145,7 @@ namespace RAID.Ralvelia
             if (!_built)
                 return;
 
-            if (_clock is null)
+            if (_clock == null)
                 _clock = WorldClock.Resolve();
             if (_clock != null)
                 RefreshClock(_clock);

@@ -83,7 +83,7 @@ namespace RAID.Ralvelia
                 Description = Description,
                 PortraitHint = PortraitHint,
                 Icon = Icon,
-                RequiredPrestige = RequiredPrestige,
+                RequiredPrestige = Math.Max(0, RequiredPrestige),
                 SpawnWeight = Mathf.Max(1, SpawnWeight),
                 MinDaysBetweenOrders = Math.Max(0, MinDaysBetweenOrders),
                 AllowsResearch = AllowsResearch,

@@ -40,7 +40,7 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            if (_service is null)
+            if (_service == null)
                 _service = FindFirstObjectByType<SpecialOrdersService>();
             if (_buildIfMissing)
                 BuildMissing();

@@ -53,11 +53,11 @@ namespace RAID.Ralvelia
 
         private void Awake()
         {
-            if (_warehouse is null) _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
-            if (_gameManager is null) _gameManager = FindFirstObjectByType<GameManager>();
-            if (_clock is null) _clock = WorldClock.Resolve();
-            if (_unlockRegistry is null) _unlockRegistry = FindFirstObjectByType<LabMonsterUnlockRegistry>();
-            if (_toast is null) _toast = FindFirstObjectByType<LabResearchToast>();
+            if (_warehouse == null) _warehouse = FindFirstObjectByType<LabMonsterWarehouse>();
+            if (_gameManager == null) _gameManager = FindFirstObjectByType<GameManager>();
+            if (_clock == null) _clock = WorldClock.Resolve();
+            if (_unlockRegistry == null) _unlockRegistry = FindFirstObjectByType<LabMonsterUnlockRegistry>();
+            if (_toast == null) _toast = FindFirstObjectByType<LabResearchToast>();
             LoadCatalog();
         }
 

@@ -157,7 +157,7 @@ namespace RAID.Ralvelia
             weekEnded = dayOfWeek == daysPerWeek;
         }
 
-        public string FormatClock() => $"{Hour:00}";
+        public string FormatClock() => $"{Hour:00}:{Minute:00}";
 
         public string FormatClockWithSeconds() => $"{Hour:00}:{Minute:00}:{Second:00}";
 

@@ -27,9 +27,17 @@ namespace RAID.Ralvelia.Tweening
             // Walks backwards because matching entries are removed in place.
             for (var i = Active.Count - 1; i >= 0; i--)
             {
+                // An OnComplete callback may have killed other tweens and shortened the list.
+                if (i >= Active.Count)
+                    continue;
+
                 Tween tween = Active[i];
                 if (tween == null || tween.Target != target)
                     continue;
+
+                // The list is cleared here because KillImmediate and CompleteImmediate do not
+                // touch it, and before OnComplete runs, while i still points at this tween.
+                Active.RemoveAt(i);
 
                 // complete=true snaps the value to 1 and fires OnComplete; false stops it where it
                 // is with no callback.
@@ -37,10 +45,6 @@ namespace RAID.Ralvelia.Tweening
                     tween.CompleteImmediate();
                 else
                     tween.KillImmediate();
-
-                // The list is cleared here because KillImmediate and CompleteImmediate do not
-                // touch it.
-                Active.RemoveAt(i);
             }
         }
 

@@ -242,7 +242,7 @@ namespace RAID.Ralvelia
                 });
             trails.ribbonCount = 1;
 
-            var renderer = ((Component)_particles).GetComponent<ParticleSystemRenderer>();
+            var renderer = _particles.GetComponent<ParticleSystemRenderer>();
             renderer.renderMode = ParticleSystemRenderMode.Stretch;
             renderer.cameraVelocityScale = 0f;
             renderer.velocityScale = _stretchVelocityScale;
@@ -257,7 +257,7 @@ namespace RAID.Ralvelia
 
         private void EnsureMaterials()
         {
-            var renderer = ((Component)_particles).GetComponent<ParticleSystemRenderer>();
+            var renderer = _particles.GetComponent<ParticleSystemRenderer>();
 
             Material main = renderer.sharedMaterial;
             if (main == null)

@@ -335,7 +335,7 @@ namespace RAID.Ralvelia
                 });
             colorOverLifetime.color = fade;
 
-            var renderer = ((Component)_rain).GetComponent<ParticleSystemRenderer>();
+            var renderer = _rain.GetComponent<ParticleSystemRenderer>();
             renderer.renderMode = ParticleSystemRenderMode.Stretch;
             renderer.velocityScale = 0.08f;
             renderer.lengthScale = 3.5f;
@@ -347,7 +347,7 @@ namespace RAID.Ralvelia
 
         private void EnsureRainMaterial()
         {
-            var renderer = ((Component)_rain).GetComponent<ParticleSystemRenderer>();
+            var renderer = _rain.GetComponent<ParticleSystemRenderer>();
             if (renderer.sharedMaterial != null)
                 return;
 

@@ -60,8 +60,7 @@ namespace RAID.Ralvelia
             if (IsUnresolved || delta <= 0)
                 return;
 
-            int max = Required;
-            Reserved = Math.Clamp(Reserved + delta, 0, max);
+            Reserved = Math.Clamp(Reserved + delta, 0, Required);
         }
 
         public SpecialOrderPosition(MonsterData monster, string displayLabel, int required, int reserved = 0)

@@ -207,18 +207,18 @@ namespace RAID.Ralvelia
         /// <summary>Лимит одновременных открытых заказов при текущем престиже (без порогов — fallback).</summary>
         public int ResolveSlotCount(int prestigePoints, int fallbackSlots)
         {
-            int fallback = Math.Max(1, fallbackSlots);
+            int slots = Math.Max(1, fallbackSlots);
             if (_slotTiers.Count == 0)
-                return fallback;
+                return slots;
 
             for (int i = 0; i < _slotTiers.Count; i++)
             {
                 SpecialOrderSlotTier tier = _slotTiers[i];
                 if (tier != null && prestigePoints >= tier.RequiredPrestige)
-                    fallback = Math.Max(1, tier.SlotCount);
+                    slots = Math.Max(1, tier.SlotCount);
             }
 
-            return fallback;
+            return slots;
         }
 
         /// <summary>

@@ -108,9 +108,9 @@ namespace Landenia
 
             var startCell = cell - anchor;
 
-            var movingItemValue = _currentMode == PlacementMode.MoveExistingItem ? _movedItem : null;
+            var movingItem = _currentMode == PlacementMode.MoveExistingItem ? _movedItem : null;
 
-            var roomAccepted = roomGrid.CanAcceptItem(_placeableData, movingItemValue);
+            var roomAccepted = roomGrid.CanAcceptItem(_placeableData, movingItem);
             // Moves cost nothing, so money is only checked for new items.
             var economyAccepted = _currentMode != PlacementMode.NewItem || _economy.Money >= _placeableData.Price;
             var canPlace = roomAccepted && economyAccepted;

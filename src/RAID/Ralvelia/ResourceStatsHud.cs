@@ -366,8 +366,8 @@ namespace RAID.Ralvelia
 
             // The bar is widened to 920 only when its width is positive and smaller. Zero or
             // negative sizeDelta, as with stretched anchors, is left alone.
-            var layout = _barRoot.sizeDelta.x;
-            if (layout > 0f && layout < 920f)
+            var barWidth = _barRoot.sizeDelta.x;
+            if (barWidth > 0f && barWidth < 920f)
                 _barRoot.sizeDelta = new Vector2(920f, _barRoot.sizeDelta.y);
         }
 
@@ -376,15 +376,15 @@ namespace RAID.Ralvelia
             if (_barRoot == null || _prestigeValue != null)
                 return;
 
-            var stockpileChip = _barRoot.Find("Chip_ДЕНЬГИ");
+            var moneyChip = _barRoot.Find("Chip_ДЕНЬГИ");
             // Prestige goes right after the money chip, or at the end if there is no money chip.
-            var insertIndex = stockpileChip != null ? stockpileChip.GetSiblingIndex() + 1 : _barRoot.childCount;
+            var insertIndex = moneyChip != null ? moneyChip.GetSiblingIndex() + 1 : _barRoot.childCount;
             CreateStatChip(_barRoot, "ПОНТЫ", "—", 88f, false, out _, out _prestigeValue);
             if (_prestigeValue != null)
                 _prestigeValue.transform.parent.SetSiblingIndex(insertIndex);
 
-            var layout = _barRoot.sizeDelta.x;
-            if (layout > 0f && layout < 920f)
+            var barWidth = _barRoot.sizeDelta.x;
+            if (barWidth > 0f && barWidth < 920f)
                 _barRoot.sizeDelta = new Vector2(920f, _barRoot.sizeDelta.y);
         }
 

@@ -197,7 +197,7 @@ namespace RAID.Ralvelia
                 int totalFree = GetFreeStock(m);
                 if (totalFree <= 0) continue;
                 // исключаем уже присвоенные другим колбам
-                int assignedTarget = 0;
+                int assignedToOthers = 0;
                 if (allColbs != null)
                 {
                     for (int i = 0; i < allColbs.Count; i++)
@@ -206,10 +206,10 @@ namespace RAID.Ralvelia
                         if (other == null || other == targetColb) continue;
                         // Each other flask holding this monster uses one unit. Example: free 3
                         // with two other flasks assigned leaves 1 for the target.
-                        if (other.AssignedMonster == m) assignedTarget++;
+                        if (other.AssignedMonster == m) assignedToOthers++;
                     }
                 }
-                int free = totalFree - assignedTarget;
+                int free = totalFree - assignedToOthers;
                 // The target flask's own assignment is not subtracted, so it can still pick the
                 // monster it already holds.
                 if (free > 0) result.Add((m, free));

@@ -188,7 +188,7 @@ namespace RAID.Ralvelia
             var result = new List<(MonsterData, int)>();
             // The local dictionary is used only when Storage is not bound; both views expose the
             // same monster-to-count shape.
-            var src = _storage != null ? (IReadOnlyDictionary<MonsterData, int>)_storage.Monsters : _localStock;
+            var src = _storage != null ? _storage.Monsters : _localStock;
             foreach (var kv in src)
             {
                 MonsterData m = kv.Key;

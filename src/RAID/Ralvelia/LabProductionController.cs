@@ -158,9 +158,9 @@ namespace RAID.Ralvelia
         private bool HasEnoughMaterials(MonsterData source, MonsterData antipode)
         {
             if (_warehouse == null) return false;
-            int free1 = _warehouse.GetFreeStock(source);
-            int free2 = _warehouse.GetFreeStock(antipode);
-            return free1 >= _requiredSource && free2 >= _requiredAntipode;
+            int freeSource = _warehouse.GetFreeStock(source);
+            int freeAntipode = _warehouse.GetFreeStock(antipode);
+            return freeSource >= _requiredSource && freeAntipode >= _requiredAntipode;
         }
 
         private void RefundDelivered()

@@ -549,18 +549,18 @@ namespace RAID.Ralvelia
             if (!_leftColb.IsReadyForSelection || !_rightColb.IsReadyForSelection)
                 return;
 
-            string gene1 = NormalizeGene(_leftColb.SelectedGene);
-            string gene2 = NormalizeGene(_rightColb.SelectedGene);
-            if (string.IsNullOrWhiteSpace(gene1) || string.IsNullOrWhiteSpace(gene2))
+            string leftGene = NormalizeGene(_leftColb.SelectedGene);
+            string rightGene = NormalizeGene(_rightColb.SelectedGene);
+            if (string.IsNullOrWhiteSpace(leftGene) || string.IsNullOrWhiteSpace(rightGene))
                 return;
 
             // Одинаковые гены — комбинации нет.
-            if (string.Equals(gene1, gene2, System.StringComparison.Ordinal))
+            if (string.Equals(leftGene, rightGene, System.StringComparison.Ordinal))
                 return;
 
             // Direction matters: the antigen is looked up for the right colb's gene, and the left
             // colb's gene is used as it is. Swapping the colbs can change the result.
-            if (!TryGetAntigen(gene2, out string requiredAntigen))
+            if (!TryGetAntigen(rightGene, out string requiredAntigen))
                 return;
 
             MonsterData found = null;
@@ -568,7 +568,7 @@ namespace RAID.Ralvelia
             // any of its three gene slots decides the species.
             foreach (LabMonsterGeneCatalog.Entry e in _geneCatalog.GetEntries())
             {
-                if (EntryContainsGene(e, gene1) && EntryContainsGene(e, requiredAntigen))
+                if (EntryContainsGene(e, leftGene) && EntryContainsGene(e, requiredAntigen))
                 {
                     found = e.Monster;
                     break;

@@ -48,7 +48,7 @@ namespace RAID.Ralvelia
         [SerializeField]
         private float _defaultResearchDurationSeconds = 8f;
 
-        private readonly Dictionary<MonsterData, string[]> _map = new Dictionary<MonsterData, string[]>();
+        private readonly Dictionary<MonsterData, string[]> _genesByMonster = new Dictionary<MonsterData, string[]>();
         private readonly Dictionary<MonsterData, Entry> _entryByMonster = new Dictionary<MonsterData, Entry>();
 
         private void Awake()
@@ -67,7 +67,7 @@ namespace RAID.Ralvelia
         /// </summary>
         private void RebuildMap()
         {
-            _map.Clear();
+            _genesByMonster.Clear();
             _entryByMonster.Clear();
             if (_entries == null)
             {
@@ -88,7 +88,7 @@ namespace RAID.Ralvelia
                     string.IsNullOrWhiteSpace(e.Gene2) ? "Ген 2" : e.Gene2,
                     string.IsNullOrWhiteSpace(e.Gene3) ? "Ген 3" : e.Gene3
                 };
-                _map[e.Monster] = genes;
+                _genesByMonster[e.Monster] = genes;
                 _entryByMonster[e.Monster] = e;
             }
         }
@@ -103,12 +103,12 @@ namespace RAID.Ralvelia
 
             // An empty map is rebuilt lazily in case a getter is called before Awake; with no
             // valid entries this rebuild repeats on every call.
-            if (_map.Count == 0)
+            if (_genesByMonster.Count == 0)
             {
                 RebuildMap();
             }
 
-            if (_map.TryGetValue(monster, out genes))
+            if (_genesByMonster.TryGetValue(monster, out genes))
             {
                 return true;
             }

@@ -25,10 +25,10 @@ namespace RAID.Ralvelia
         private RectTransform _panel;
 
         [SerializeField]
-        private Button[] _buttons = new Button[3];
+        private Button[] _buttons = new Button[LabMonsterGeneCatalog.GeneCount];
 
         [SerializeField]
-        private Text[] _labels = new Text[3];
+        private Text[] _labels = new Text[LabMonsterGeneCatalog.GeneCount];
 
         /// <summary>
         /// Holds the genes of the monster shown last; clicks and labels index into it.
@@ -66,14 +66,14 @@ namespace RAID.Ralvelia
 
             // The picker works with exactly three gene slots, so wrong-sized arrays are replaced
             // with empty ones of length three.
-            if (_buttons == null || _buttons.Length != 3)
+            if (_buttons == null || _buttons.Length != LabMonsterGeneCatalog.GeneCount)
             {
-                _buttons = new Button[3];
+                _buttons = new Button[LabMonsterGeneCatalog.GeneCount];
             }
 
-            if (_labels == null || _labels.Length != 3)
+            if (_labels == null || _labels.Length != LabMonsterGeneCatalog.GeneCount)
             {
-                _labels = new Text[3];
+                _labels = new Text[LabMonsterGeneCatalog.GeneCount];
             }
         }
 
@@ -278,7 +278,7 @@ namespace RAID.Ralvelia
             // Reads -1 when no gene is chosen, so no slot gets marked.
             int selectedIndex = _colb != null ? _colb.SelectedGeneIndex : -1;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < LabMonsterGeneCatalog.GeneCount; i++)
             {
                 // When fewer than three genes exist, the missing slots show the placeholder "Ген
                 // N", counted from 1.

@@ -20,22 +20,22 @@ namespace Landenia
 
         private void OnEnable()
         {
-            _selectionController.SelectionChanged += OpenPanel;
+            _selectionController.SelectionChanged += OnSelectionChanged;
 
             // Before Initialize there is no service to ask CanRepair, so the panel stays hidden
-            // instead of throwing in OpenPanel.
+            // instead of throwing in OnSelectionChanged.
             if (_roomRepairService == null)
             {
                 _roomRepairView.Hide();
                 return;
             }
 
-            OpenPanel(_selectionController.Selected);
+            OnSelectionChanged(_selectionController.Selected);
         }
 
         private void OnDisable()
         {
-            _selectionController.SelectionChanged -= OpenPanel;
+            _selectionController.SelectionChanged -= OnSelectionChanged;
 
             _currentRoom = null;
             _roomRepairView.Hide();
@@ -49,7 +49,7 @@ namespace Landenia
             // disabled, OnEnable handles this instead.
             if (isActiveAndEnabled)
             {
-                OpenPanel(_selectionController.Selected);
+                OnSelectionChanged(_selectionController.Selected);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Landenia
         /// Any selection that is not a RoomView, including null, hides the panel and forgets the
         /// room; so does a selection made before Initialize, which opens the panel later.
         /// </summary>
-        private void OpenPanel(IInteractable interactable)
+        private void OnSelectionChanged(IInteractable interactable)
         {
             if (interactable is RoomView roomView && _roomRepairService != null)
             {
@@ -96,7 +96,7 @@ namespace Landenia
             if (_roomRepairService.TryRepair(_currentRoom))
             {
                 // Clearing the selection fires SelectionChanged(null), which hides the panel
-                // through OpenPanel.
+                // through OnSelectionChanged.
                 _selectionController.ClearSelection();
             }
         }

@@ -109,7 +109,7 @@ namespace RAID.Ralvelia
         }
 
         /// <summary>
-        /// Перезапросить показ панели по текущему Colltectable (после Refresh выбора / переключения Lab).
+        /// Перезапросить показ панели по текущему ColbSelectable (после Refresh выбора / переключения Lab).
         /// </summary>
         public void RefreshPersistent()
         {

@@ -4,7 +4,7 @@ namespace RAID.Ralvelia
 {
     // Грозовая погода: стена дождя из ParticleSystem + редкие вспышки.
     // Шанс, длительность, окно суток — в инспекторе (WeatherEventSchedule).
-    // Свет LightingModule пересчитывает каждый кадр, поэтому вспышка пишется в LateUpdate после модуля.
+    // Свет DayNightModule пересчитывает каждый кадр, поэтому вспышка пишется в LateUpdate после модуля.
     [DisallowMultipleComponent]
     public sealed class StormWeather : MonoBehaviour
     {

@@ -45,7 +45,7 @@ namespace RAID.Ralvelia
             CacheRestPosition();
             // Tweens are keyed by this target so KillTween can stop them; the component itself is
             // the fallback key when no RectTransform exists.
-            _tweenTarget = _root != null ? _root : (object)this;
+            _tweenTarget = _root != null ? _root : this;
             ForceHideImmediate();
         }
 

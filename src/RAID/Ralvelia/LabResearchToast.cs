@@ -45,7 +45,7 @@ namespace RAID.Ralvelia
             // The rest position is read before ForceHideImmediate moves the panel off screen; if
             // that order is swapped, the hidden spot becomes the rest spot.
             CacheRestPosition();
-            _tweenTarget = _root != null ? (object)_root : this;
+            _tweenTarget = _root != null ? _root : this;
             ForceHideImmediate();
         }
 

@@ -106,7 +106,7 @@ namespace RAID.Ralvelia
                 return;
 
             var current = field.GetValue(_gameManager) as TMP_Text;
-            if (current != null && current != null)
+            if (current != null)
                 return;
 
             // Only null fields get a bridge, so texts that GameManager already has assigned keep

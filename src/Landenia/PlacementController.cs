@@ -245,7 +245,7 @@ namespace Landenia
             _currentRotation = _movedItem.Rotation;
             
             if (_ghost != null)
-                Destroy((_ghost));
+                Destroy(_ghost);
 
             CreateGhost();
 

@@ -1,6 +1,5 @@
 using Landenia;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace RAID.Ralvelia
